@@ -1,0 +1,25 @@
+public class AllNightEffect : ISkillEffect
+{
+    public void Execute(NetworkPlayer caster, NetworkPlayer target, SkillData skill)
+    {
+        // 恢复蓝量（含下回合蓝量加成）
+        int mana = caster.maxMana.Value + caster.nextTurnManaBonus;
+        caster.currentMana.Value = mana;
+
+        // 防御力-1
+        caster.baseDef--;
+        caster.baseMDef--;
+        caster.SyncCombatStatsToAll();
+
+        caster.SetSkillCooldownByName(skill.skillName, skill.cooldown);
+        caster.ShowSkillTip("熬夜对身体不好还是通宵吧！蓝量已回满。防御力-1。");
+    }
+}
+
+public class AllNightRegretEffect : ISkillEffect
+{
+    public void Execute(NetworkPlayer caster, NetworkPlayer target, SkillData skill)
+    {
+        caster.SetSkillCooldownByName(skill.skillName, skill.cooldown);
+    }
+}

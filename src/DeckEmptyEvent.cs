@@ -1,0 +1,4 @@
+// 牌库为空事件
+public class DeckEmptyEvent
+{
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class SilenceBuff : BuffBase
+{
+    public override void OnTurnStart(NetworkPlayer owner)
+    {
+    }
+}

@@ -1,0 +1,16 @@
+using UnityEngine;
+
+public class SplashBuff : BuffBase
+{
+    public override void OnTurnStart(NetworkPlayer owner)
+    {
+    }
+
+    public override void OnApplied(NetworkPlayer owner)
+    {
+    }
+
+    public override void OnRemoved(NetworkPlayer owner)
+    {
+    }
+}

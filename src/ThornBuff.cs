@@ -1,0 +1,17 @@
+using UnityEngine;
+
+public class ThornBuff : BuffBase
+{
+    public override void OnTurnStart(NetworkPlayer owner)
+    {
+        TickDown();
+    }
+
+    public override void OnApplied(NetworkPlayer owner)
+    {
+    }
+
+    public override void OnRemoved(NetworkPlayer owner)
+    {
+    }
+}
