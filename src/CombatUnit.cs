@@ -382,7 +382,7 @@ public class CombatUnit : MonoBehaviour
             return;
         }
 
-        SkillData skill = null;
+        SkillData skill = default;
         switch (index)
         {
             case 0: skill = data.skill1; break;
@@ -403,7 +403,7 @@ public class CombatUnit : MonoBehaviour
 
     public void OnServerCastSuccess(int skillIndex)
     {
-        SkillData skill = null;
+        SkillData skill = default;
         switch (skillIndex)
         {
             case 0: skill = data.skill1; break;

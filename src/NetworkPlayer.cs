@@ -37,7 +37,7 @@ public class NetworkPlayer : NetworkBehaviour
     public int nextTurnManaBonus = 0;                    // 下回合中key重新分配时的法力值加成
     public int nextDamageBonus = 0;                      // 枪接技效果
     public bool pendingConfusion = false;                // 下一张攻击牌是否暴击（混乱/降智）
-    public DamageType pendingDamageType = DamageType.PhysicalDamage;  // 当前卡牌/技能的伤害类型配置
+    public DamageType pendingDamageType = DamageType.Physical;  // 当前卡牌/技能的伤害类型配置
     public bool hasRevived = false;                      // 是否已复活过
     public int temporaryAtk = 0;                         // 临时攻击加成
     public int lifestealPercent = 0;                     // 吸血百分比

@@ -437,7 +437,7 @@ private List<ulong> counterQueue = new List<ulong>();
         // prepare phase lasts about 1.6 seconds.
         for (int i = 0; i < 2; i++)
         {
-            SharedDeckManager.Instance?.RequestDrawCardForPlayer(clientId);
+            SharedDeckManager.Instance?.RequestDrawCardForPlayer(clientId, 1);
             yield return new WaitForSeconds(0.3f);
         }
 

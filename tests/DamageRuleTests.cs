@@ -1,0 +1,18 @@
+using Xunit;
+
+public class DamageRuleTests : GameTest
+{
+    [Fact]
+    public void ShieldAbsorbsBeforeHealth()
+    {
+        StartMatch("葬天帝", "桃花");
+        NetworkPlayer target = NetworkPlayer.GetBySeatId(2);
+        target.currentShield.Value = 3;
+        int hp = target.currentHealth.Value;
+
+        EffectUtils.ApplyDamageToTarget(target, 5, false, 1);
+
+        Assert.Equal(0, target.currentShield.Value);
+        Assert.Equal(hp - 2, target.currentHealth.Value);
+    }
+}
