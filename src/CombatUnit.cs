@@ -359,7 +359,7 @@ public class CombatUnit : MonoBehaviour
         // 【沉默期检查】被沉默无法使用技能
         if (BuffManager.Instance != null && BuffManager.Instance.HasBuff(seatId, BuffType.Silence))
         {
-            Debug.Log("被沉默，无法使用技能");
+            PlayerTurnPanelController.Instance?.ShowTip("被沉默，无法使用技能！");
             return;
         }
 

@@ -1286,6 +1286,7 @@ public class NetworkPlayer : NetworkBehaviour
         if (skillCooldowns[skillIndex] > 0)
         {
             Debug.LogWarning($"[NetworkPlayer] 技能 {skill.skillName} 冷却中: {skillCooldowns[skillIndex]}");
+            ShowSkillTip("技能冷却中！");
             return;
         }
 
@@ -1301,6 +1302,7 @@ public class NetworkPlayer : NetworkBehaviour
         if (totalAvailableSkill < skill.ppCost)
         {
             Debug.LogWarning($"[NetworkPlayer] mana 不足: 需要 {skill.ppCost}, 拥有 {totalAvailableSkill}");
+            ShowSkillTip("法力值不足！");
             return;
         }
 

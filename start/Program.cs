@@ -280,6 +280,7 @@ public static class Commands
             else if (type.IsEnum) value = Enum.Parse(type, word, true);
             else if (type == typeof(bool)) value = word == "1" || (word != "0" && bool.Parse(word));
             else if (type.IsPrimitive || type == typeof(decimal)) value = Convert.ChangeType(word, type, CultureInfo.InvariantCulture);
+            else if (type == typeof(int[])) value = word.Split(',').Select(int.Parse).ToArray();
             else return false;
             return true;
         }
