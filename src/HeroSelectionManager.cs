@@ -113,10 +113,6 @@ public class HeroSelectionManager : NetworkBehaviour
         _selectedIndex = -1;
         _heroOptions.Clear();
 
-        // Reads the hero list from heroListParent as currently set. The options stay empty while
-        // that reference is null.
-        CollectHeroOptions();
-
         // 服务器端分配座位（用于后续生成网络玩家）
         if (isServer)
         {
@@ -124,6 +120,7 @@ public class HeroSelectionManager : NetworkBehaviour
         }
 
         ShowSelectionUI();
+        CollectHeroOptions();
         _timerCoroutine = StartCoroutine(SelectionTimer());
     }
     /// <summary>
