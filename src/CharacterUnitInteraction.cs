@@ -64,6 +64,15 @@ public class CharacterUnitInteraction : MonoBehaviour, IPointerEnterHandler, IPo
     {
         if (combatUnit == null) return;
 
+        // 确保Instance存在后再显示面板（先于选人处理，使再次点击同一英雄时面板收起）
+        CharacterTooltipController.EnsureInstance();
+
+        // 显示角色面板
+        if (combatUnit.data != null && CharacterTooltipController.Instance != null)
+        {
+            CharacterTooltipController.Instance.ShowCharacterPanel(combatUnit.data);
+        }
+
         // 如果处于技能释放模式，将点击事件转发给SkillManager
         if (SkillManager.Instance != null && SkillManager.Instance.isSkillMode)
         {
@@ -85,15 +94,6 @@ public class CharacterUnitInteraction : MonoBehaviour, IPointerEnterHandler, IPo
         else if (HeroSelectionManager.Instance != null)
         {
             HeroSelectionManager.Instance.OnHeroClicked(this);
-        }
-
-        // 确保Instance存在后再显示面板
-        CharacterTooltipController.EnsureInstance();
-
-        // 显示角色面板
-        if (combatUnit.data != null && CharacterTooltipController.Instance != null)
-        {
-            CharacterTooltipController.Instance.ShowCharacterPanel(combatUnit.data);
         }
     }
 
