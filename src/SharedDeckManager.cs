@@ -296,6 +296,8 @@ public partial class SharedDeckManager : NetworkBehaviour
     [ClientRpc]
     private void NotifyDeckEmptyClientRpc(ClientRpcParams clientRpcParams = default)
     {
+        // 定向 RPC：仅目标客户端执行
+        if (clientRpcParams.Send.TargetClientIds != null && !System.Linq.Enumerable.Contains(clientRpcParams.Send.TargetClientIds, NetworkManager.LocalClientId)) return;
         Debug.LogWarning("[Client] 牌库已空!");
         EventBus.Publish(new DeckEmptyEvent());
     }

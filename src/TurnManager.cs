@@ -268,6 +268,8 @@ private List<ulong> counterQueue = new List<ulong>();
     {
         if (NetworkManager == null) return;
         if (!NetworkManager.IsListening) return;
+        // 定向 RPC：仅目标客户端执行
+        if (rpcParams.Send.TargetClientIds != null && !System.Linq.Enumerable.Contains(rpcParams.Send.TargetClientIds, NetworkManager.LocalClientId)) return;
         PlayerTurnPanelController.Instance?.SetMySeatOrder(seatOrder);
     }
     
