@@ -440,6 +440,7 @@ public class NetworkPlayer : NetworkBehaviour
 
             np.NetworkObject.ChangeOwnership(clientId);
             disconnectedPlayers.Remove(roleName);
+            TurnManager.Instance?.ReplaceReconnectedClient(seatId, clientId);
 
             np.ReconnectSuccessClientRpc(seatId);
         }
@@ -453,7 +454,7 @@ public class NetworkPlayer : NetworkBehaviour
     private void ReconnectSuccessClientRpc(int seatId)
     {
         Debug.Log($"[NetworkPlayer] 重连成功，座位={seatId}");
-        LocalInstance = this;
+        if (IsOwner) LocalInstance = this;
     }
 
     public static void MarkAsDisconnected(string roleName, NetworkPlayer np)

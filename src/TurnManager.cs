@@ -158,6 +158,19 @@ private List<ulong> counterQueue = new List<ulong>();
         }
     }
 
+    /// <summary>
+    /// 断线玩家以角色名重连（新 clientId）：座位与回合顺序换成新 clientId，清除断线记录
+    /// </summary>
+    public void ReplaceReconnectedClient(int seatId, ulong newClientId)
+    {
+        if (seatId < 1 || seatId > playerClientIds.Count) return;
+        ulong oldClientId = playerClientIds[seatId - 1];
+        playerClientIds[seatId - 1] = newClientId;
+        int i = turnOrder.IndexOf(oldClientId);
+        if (i >= 0) turnOrder[i] = newClientId;
+        disconnectedTimestamps.Remove(oldClientId);
+    }
+
     private void OnTimeRemainingChanged(float previousValue, float newValue)
     {
         TurnDisplayPanelController.Instance?.UpdatePhaseTimer(newValue);
