@@ -638,7 +638,7 @@ public class NetworkPlayer : NetworkBehaviour
         // 攻击牌/治疗牌：立即执行
         try
         {
-            // 雷狱 + 雷劫：标记二次标记写入批处理上下文，EffectUtils 检查此标记跳过直接 Add
+            // 雷狱 + 雷劫：结算中标记，万雷天牢引据此对每次命中追加1点伤害（追加伤害时暂时清除标记）
             if (thunderPrisonActive && cardData.cardId == 6)
                 isProcessingThunderTribulation = true;
             ExecuteCardEffect(cardData, targetSeatId);

@@ -7,6 +7,9 @@ public class ThunderGodBuff : BuffBase
         TickDown();
     }
 
+    // 回合开始时降到0仍保留，留到出牌阶段由 TryExecute 触发后移除
+    public override bool IsExpired() => remainingTurns < 0;
+
     public override bool TryExecute(NetworkPlayer owner)
     {
         if (remainingTurns < 0) return false;

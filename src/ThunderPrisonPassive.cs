@@ -26,7 +26,9 @@ public class ThunderPrisonPassive : PassiveSkill
         if (damage <= 0) return;
         if (!Owner.isProcessingThunderTribulation) return;
 
+        Owner.isProcessingThunderTribulation = false; // 追加伤害本身不再触发追加
         EffectUtils.ApplyDamageToTarget(target, 1, false, Owner.seatId);
+        Owner.isProcessingThunderTribulation = true;
         Debug.Log($"[ThunderPrisonPassive] 万雷天牢引追加1点物理伤害，目标={target.seatId}");
     }
 
