@@ -50,4 +50,39 @@ public class PassiveBuffTests : GameTest
         Assert.Equal(9, P(2).currentShield.Value);
         Assert.DoesNotContain("雷电之神\"", Do("show").Split("ActionPanel")[0]);
     }
+
+    [Fact]
+    public void HoveringABuffIconShowsItsNameAndDescription()
+    {
+        StartMatch("因陀罗", "桃花");
+        Draw(1, 6);
+        Do("wait 2", "click Card_6_雷劫", "click PlayerTurnPanel/confirmButton", "click skillButton1", "click ActionPanel/confirmButton");
+
+        string veda = Do("hover StatusPanel/BuffIcon", "show");
+        string god = Do("hover StatusPanel/BuffIcon#2", "show");
+        string left = Do("leave StatusPanel/BuffIcon#2", "show");
+
+        Assert.Contains("nameText: \"吠陀经\"", veda);
+        Assert.Contains("descText: \"吠陀经·2层，每3次伤害消耗所有层数追加1点物理伤害\"", veda);
+        Assert.Contains("nameText: \"雷电之神\"", god);
+        Assert.Contains("descText: \"出牌阶段开始时敌方全体受法术伤害，自身HP+1\"", god);
+        Assert.DoesNotContain("BuffTooltip", left);
+    }
+
+    [Fact]
+    public void CardsSkillsHurtAndDeathAskForTheirVoicesAndTheDomainShowsItsEffect()
+    {
+        StartMatch("葬天帝", "桃花");
+        Draw(1, 7);
+        Do("as 1 NetworkPlayer#2.TakeFatigueDamageServerRpc 19", "wait 2");
+
+        string domain = Do("click skillButton1", "click ActionPanel/confirmButton", "show");
+        Do("click Card_7_渡客", "click OppositePanel", "click PlayerTurnPanel/confirmButton");
+
+        Assert.Contains("VFX_DomainBg", domain);
+        Assert.Contains("[Audio] sfxSource: 领域展开", Log);
+        Assert.Contains("[Audio] voiceSource: 渡客（男）", Log);
+        Assert.Contains("[Audio] voiceSource: femaleHurtVoice", Log);
+        Assert.Contains("[Audio] voiceSource: femaleDeathVoice", Log);
+    }
 }
