@@ -570,6 +570,22 @@ public class NetworkPlayer : NetworkBehaviour
         handCards.RemoveAt(cardIndex);
         SyncHandCountToCombatUnit();  // 移除手牌后同步数量到 CombatUnit
 
+        // 0. 功能牌调用 IPlayValidation.ValidatePlay 做最终校验（踢杀光武），校验通过才公告出牌
+        if (IsFunctionCard(cardData) && EffectRegistry.Get(cardData.cardId) is IPlayValidation validation)
+        {
+            NetworkPlayer validationTarget = targetSeatId > 0 ? GetBySeatId(targetSeatId) : null;
+            string rejectReason = validation.ValidatePlay(this, validationTarget, cardData);
+            if (rejectReason != null)
+            {
+                // 校验失败：返还 mana 和手牌，提示玩家
+                currentMana.Value += actualCost;
+                handCards.Insert(cardIndex, cardData);
+                SyncHandCountToCombatUnit();
+                ShowSkillTip(rejectReason);
+                return;
+            }
+        }
+
         SyncDiscardPileClientRpc(cardData.cardId);
         NotifyOpponentCardPlayedClientRpc(cardData.cardId);
         // 通知客户端播放出牌语音（独立 AudioSource 不被打断）
@@ -578,22 +594,6 @@ public class NetworkPlayer : NetworkBehaviour
         // 功能牌需要先经过反制阶段，其效果延迟到反制阶段后执行
         if (IsFunctionCard(cardData))
         {
-            // 0. 调用 IPlayValidation.ValidatePlay 做最终校验（踢杀光武）
-            if (EffectRegistry.Get(cardData.cardId) is IPlayValidation validation)
-            {
-                NetworkPlayer validationTarget = targetSeatId > 0 ? GetBySeatId(targetSeatId) : null;
-                string rejectReason = validation.ValidatePlay(this, validationTarget, cardData);
-                if (rejectReason != null)
-                {
-                    // 校验失败：返还 mana 和手牌，提示玩家
-                    currentMana.Value += actualCost;
-                    handCards.Insert(cardIndex, cardData);
-                    SyncHandCountToCombatUnit();
-                    ShowSkillTip(rejectReason);
-                    return;
-                }
-            }
-
             // 1. 无懈可击卡（ID=41）在反制阶段中可以执行
             if (TurnManager.Instance != null && TurnManager.Instance.IsCounterPhaseActive() && cardData.cardId == 41)
             {
@@ -1641,7 +1641,7 @@ public class NetworkPlayer : NetworkBehaviour
         SyncSkillCooldownsClientRpc(skillCooldowns[0], skillCooldowns[1], skillCooldowns[2]);
     }
 
-    private void SyncHandCountToCombatUnit()
+    public void SyncHandCountToCombatUnit()
     {
         var combatUnit = CombatUnit.GetBySeatId(networkSeatId.Value);
         if (combatUnit != null)

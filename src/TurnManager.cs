@@ -580,6 +580,7 @@ private List<ulong> counterQueue = new List<ulong>();
             
             // 移除手牌
             np.HandCards.RemoveAt(lastIndex);
+            np.SyncHandCountToCombatUnit();
             
             // 广播弃牌
             np.SyncDiscardPileClientRpc(lastCard.cardId);
