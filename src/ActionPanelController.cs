@@ -21,11 +21,6 @@ public class ActionPanelController : MonoBehaviour
     private CombatUnit boundUnit;
     private readonly string[] skillNames = new string[3];
 
-    // 上次刷新时的状态（变化时才重绘）
-    private int lastCd0 = -1, lastCd1 = -1, lastCd2 = -1;
-    private int lastMana = -1;
-    private int lastHP = -1;
-
     private void Awake()
     {
         Instance = this;
@@ -55,22 +50,6 @@ public class ActionPanelController : MonoBehaviour
         {
             confirmButton.onClick.AddListener(OnClickConfirm);
             confirmButton.interactable = false; // 进入技能模式并选好目标后由 SkillManager 打开
-        }
-    }
-
-    private void Update()
-    {
-        // 冷却由 ClientRpc 写入 CombatUnit，能量由 NetworkVariable 同步，到达顺序不定：有变化就重绘
-        if (boundUnit == null) return;
-        var cds = boundUnit.currentCooldowns;
-        int cd0 = cds != null && cds.Length > 0 ? cds[0] : 0;
-        int cd1 = cds != null && cds.Length > 1 ? cds[1] : 0;
-        int cd2 = cds != null && cds.Length > 2 ? cds[2] : 0;
-        int mana = GetAvailableMana();
-        int hp = GetCurrentHP();
-        if (cd0 != lastCd0 || cd1 != lastCd1 || cd2 != lastCd2 || mana != lastMana || hp != lastHP)
-        {
-            RefreshDynamicState();
         }
     }
 
@@ -115,12 +94,6 @@ public class ActionPanelController : MonoBehaviour
         int mana = GetAvailableMana();
         int hp = GetCurrentHP();
         var cds = boundUnit.currentCooldowns;
-
-        lastCd0 = cds != null && cds.Length > 0 ? cds[0] : 0;
-        lastCd1 = cds != null && cds.Length > 1 ? cds[1] : 0;
-        lastCd2 = cds != null && cds.Length > 2 ? cds[2] : 0;
-        lastMana = mana;
-        lastHP = hp;
 
         for (int i = 0; i < 3; i++)
         {

@@ -39,12 +39,6 @@ public class ServerNetworkManager : MonoBehaviour
         }
         transport.SetConnectionData(ListenAddress, ServerPort);
 
-        // 开局换场景、结束后重置都靠 DedicatedServerManager，场景里没有就补一个
-        if (DedicatedServerManager.Instance == null)
-        {
-            gameObject.AddComponent<DedicatedServerManager>();
-        }
-
         if (!netManager.StartServer())
         {
             Debug.LogError("[ServerNetworkManager] StartServer() 失败！");
