@@ -37,7 +37,7 @@ public class LobbyTests : GameTest
     [Fact]
     public void L2_JoinOnAnotherAddressFailsAfterTheTimeout()
     {
-        Do("type IPInputField 203.0.113.10", "click StartClientBtn", "wait 9");
+        Do("type IPInputField 198.51.100.7", "click StartClientBtn", "wait 9");
         Assert.DoesNotContain("[UIManager] 断开连接", Log);
 
         Do("wait 2");
