@@ -24,9 +24,6 @@ public class AudioManager : MonoBehaviour
     private void Awake()
     {
         Instance = this;
-        // 未在 Inspector 指定时自动补上音源
-        if (voiceSource == null) voiceSource = gameObject.AddComponent<AudioSource>();
-        if (sfxSource == null) sfxSource = gameObject.AddComponent<AudioSource>();
     }
 
     private void OnDestroy()

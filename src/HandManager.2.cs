@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Unity.Netcode;
 using UnityEngine;
-using UnityEngine.UI;
 
 /// <summary>
 /// HandManager 网络同步部分：让本地手牌视图跟上服务器对手牌列表的移除与退回
@@ -86,8 +85,6 @@ public partial class HandManager
             var display = child.GetComponent<CardDisplay>();
             if (display == null) display = child.GetComponentInChildren<CardDisplay>();
             if (display == null || display.cardData == null) continue;
-            // 出牌飞向弃牌堆的动画副本也挂在 HandManager 下（图片全部关闭了射线检测），不是手牌
-            if (IsAnimationCopy(child)) continue;
 
             int id = display.cardData.cardID;
             remaining.TryGetValue(id, out int n);
@@ -116,16 +113,5 @@ public partial class HandManager
             }
             Destroy(card);
         }
-    }
-
-    private static bool IsAnimationCopy(GameObject card)
-    {
-        var images = card.GetComponentsInChildren<Image>();
-        if (images.Length == 0) return false;
-        foreach (var img in images)
-        {
-            if (img.raycastTarget) return false;
-        }
-        return true;
     }
 }
