@@ -93,13 +93,12 @@ namespace Unity.Netcode
         public event Action<ulong> OnClientConnectedCallback;
         public event Action<ulong> OnClientDisconnectCallback;
 
-        private readonly Dictionary<ulong, NetworkClient> m_Clients = new Dictionary<ulong, NetworkClient>();
-        private readonly List<NetworkClient> m_ClientList = new List<NetworkClient>();
-        private readonly List<ulong> m_ClientIds = new List<ulong>();
+        // Ids only grow, so ascending id order is connection order.
+        private readonly SortedDictionary<ulong, NetworkClient> m_Clients = new SortedDictionary<ulong, NetworkClient>();
 
         public IReadOnlyDictionary<ulong, NetworkClient> ConnectedClients => m_Clients;
-        public IReadOnlyList<NetworkClient> ConnectedClientsList => m_ClientList;
-        public IReadOnlyList<ulong> ConnectedClientsIds => m_ClientIds;
+        public IReadOnlyList<NetworkClient> ConnectedClientsList => m_Clients.Values.ToList();
+        public IReadOnlyList<ulong> ConnectedClientsIds => m_Clients.Keys.ToList();
 
         internal ulong NextNetworkObjectId = 1;
         private ulong m_NextClientId = 1;
@@ -266,8 +265,6 @@ namespace Unity.Netcode
         private void ResetSession()
         {
             m_Clients.Clear();
-            m_ClientList.Clear();
-            m_ClientIds.Clear();
             IsServer = IsHost = IsClient = IsListening = IsConnectedClient = false;
             m_Connecting = false;
             LocalClientId = ServerClientId;
@@ -276,17 +273,12 @@ namespace Unity.Netcode
 
         private void AddClient(ulong id)
         {
-            var client = new NetworkClient { ClientId = id };
-            m_Clients[id] = client;
-            m_ClientList.Add(client);
-            m_ClientIds.Add(id);
+            m_Clients[id] = new NetworkClient { ClientId = id };
         }
 
         private void RemoveClient(ulong id)
         {
             m_Clients.Remove(id);
-            m_ClientList.RemoveAll(c => c.ClientId == id);
-            m_ClientIds.Remove(id);
         }
 
         private void OnSceneLoaded(Scene scene, LoadSceneMode mode)
