@@ -18,13 +18,6 @@ public class CardEffectTests : GameTest
 
     private int Seat(char t) => t == 'f' ? foe.seatId : t == 's' ? me.seatId : -1;
 
-    /// <summary>Puts the card on top of the deck and draws it, as 肩炮 does.</summary>
-    private void Give(int id, NetworkPlayer to)
-    {
-        SharedDeckManager.Instance.InsertCardAtTop(DeckManager.Instance.GetCardDataById(id));
-        SharedDeckManager.Instance.RequestDrawCardForPlayer(to.OwnerClientId, 1);
-    }
-
     private string Cast(NetworkPlayer by, int id, int target) =>
         Do($"as {by.OwnerClientId} NetworkPlayer#{by.seatId}.PlayCardServerRpc {id} {target}");
 
@@ -33,7 +26,7 @@ public class CardEffectTests : GameTest
     private string Play(int id, int target)
     {
         int start = Log.Length, mana = me.currentMana.Value;
-        Give(id, me);
+        Draw(me.seatId, id);
         Cast(me, id, target);
         Assert.True(me.currentMana.Value < mana, $"card {id} refused");
         Pass();
@@ -198,8 +191,8 @@ public class CardEffectTests : GameTest
     public void NullifyInTheResponseWindowCancelsTheFunctionCard()
     {
         Begin();
-        Give(41, foe);
-        Give(44, me);
+        Draw(foe.seatId, 41);
+        Draw(me.seatId, 44);
         Cast(me, 44, me.seatId);
         Cast(foe, 41, foe.seatId);
         Do("wait 1");
@@ -213,7 +206,7 @@ public class CardEffectTests : GameTest
     public void SiBiDuoRefusesAnUnchantedTargetAndResolvesAChantNow()
     {
         Begin();
-        Give(65, me);
+        Draw(me.seatId, 65);
         Cast(me, 65, foe.seatId);
         Assert.Equal((8, true), (me.currentMana.Value, me.HandCards.Any(c => c.cardId == 65)));
         Assert.Contains("目标没有被引导效果", Log);
@@ -231,7 +224,7 @@ public class CardEffectTests : GameTest
     {
         Begin(4);
         NetworkPlayer ally = me.GetAlly();
-        Give(52, me);
+        Draw(me.seatId, 52);
         Cast(me, 52, ally.seatId);
         Assert.Equal((8, true), (me.currentMana.Value, me.HandCards.Any(c => c.cardId == 52)));
         Assert.Contains("目标未死亡", Log);
@@ -251,7 +244,7 @@ public class CardEffectTests : GameTest
         Assert.Same(NetworkPlayer.LocalInstance, me);
         foe.currentHealth.Value = foeHp;
         if (id == 65) Play(25, -1);
-        Give(id, me);
+        Draw(me.seatId, id);
 
         Do($"click Card_{id}_*", "click OppositePanel", "click PlayerTurnPanel/confirmButton");
         Pass();

@@ -32,6 +32,13 @@ public abstract class GameTest : IDisposable
         Do("wait 8");
     }
 
+    /// <summary>Puts the cards on top of the shared deck and lets the seat draw them, as 肩炮 does.</summary>
+    protected static void Draw(int seat, params int[] ids)
+    {
+        foreach (int id in ids.Reverse()) SharedDeckManager.Instance.InsertCardAtTop(DeckManager.Instance.GetCardDataById(id));
+        SharedDeckManager.Instance.RequestDrawCardForPlayer(NetworkPlayer.GetBySeatId(seat).OwnerClientId, ids.Length);
+    }
+
     /// <summary>Everything printed so far (game logs and command output).</summary>
     protected string Log => _log.ToString();
 

@@ -6,13 +6,6 @@ public class PassiveBuffTests : GameTest
 {
     static NetworkPlayer P(int seat) => NetworkPlayer.GetBySeatId(seat);
 
-    // Puts the cards on top of the deck and lets the seat draw them, as 肩炮 does.
-    static void Draw(int seat, params int[] ids)
-    {
-        foreach (int id in ids.Reverse()) SharedDeckManager.Instance.InsertCardAtTop(DeckManager.Instance.GetCardDataById(id));
-        SharedDeckManager.Instance.RequestDrawCardForPlayer(P(seat).OwnerClientId, ids.Length);
-    }
-
     // Runs frames until the seat's Play phase (at most 3 minutes of game time).
     void WaitForPlay(int seat)
     {

@@ -27,8 +27,11 @@ public class TurnTests : GameTest
         Do("wait 1");
     }
 
-    private void Give(int seat, params int[] ids) =>
-        Give(seat, ids.Select(id => new NetworkCardData(DeckManager.Instance.GetCardDataById(id))).ToArray());
+    private void Give(int seat, params int[] ids)
+    {
+        Draw(seat, ids);
+        Do("wait 1");
+    }
 
     /// <summary>Runs the game (ending other seats' Play early) until it is the seat's Play phase.</summary>
     private void PlayPhaseOf(int seat)
