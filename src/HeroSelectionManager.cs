@@ -1054,9 +1054,9 @@ public class HeroSelectionManager : NetworkBehaviour
 
         PanelManager.Instance?.Close("HeroSelectPanel");
 
-        // Only a host with nothing highlighted asks for a random hero. Called on the host, the
-        // ServerRpc runs locally with the host's own id as sender.
-        if (_selectedHero == null && IsHost)
+        // Every player (host or joined client) with nothing highlighted asks for a random hero; the
+        // ServerRpc reads the asking client's id as sender. The dedicated server has no player and asks nothing.
+        if (_selectedHero == null && IsClient)
         {
             RequestRandomHeroServerRpc();
         }

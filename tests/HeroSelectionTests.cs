@@ -81,15 +81,16 @@ public class HeroSelectionTests : GameTest
     }
 
     [Fact]
-    public void H4_OnTimeoutTheHostGetsARandomHero()
+    public void H4_OnTimeoutAJoinedPlayerGetsARandomHero()
     {
-        OpenSelection(1);
-        Do("as 1 HeroSelectionManager.ConfirmSelectionServerRpc 桃花", "wait 31");
+        Do("type IPInputField 127.0.0.1", "click StartClientBtn", "client", "type RoomNameInput j1", "click CreateBtn",
+            "as 2 RoomRpcHandler.JoinRoomServerRpc j1", "click StartGameBtn",
+            "as 2 HeroSelectionManager.ConfirmSelectionServerRpc 桃花", "wait 31");
 
         var np = NetworkPlayer.GetBySeatId(1);
-        Assert.NotNull(np);
+        Assert.Equal(1UL, np.OwnerClientId);
         Assert.Contains(np.RoleName, GameData.Heroes.Select(h => h.characterName));
-        Assert.Contains($"Player 0 timed out, assigned random hero: {np.RoleName}", Log);
+        Assert.Contains($"Player 1 timed out, assigned random hero: {np.RoleName}", Log);
     }
 
     [Fact]
