@@ -420,6 +420,7 @@ public class NetworkPlayer : NetworkBehaviour
         // 结束回合重置临时法力
         isPlayerTurn = false;
         temporaryMana.Value = 0;
+        if (domainActive.Value) HideSkillVisual("DomainBg"); // 领域随回合结束，清除领域背景
         domainActive.Value = false;
         SyncCombatStatsToAll();
     }
@@ -1600,6 +1601,7 @@ public class NetworkPlayer : NetworkBehaviour
             combatUnit.currentCooldowns[0] = cd0;
             combatUnit.currentCooldowns[1] = cd1;
             combatUnit.currentCooldowns[2] = cd2;
+            if (combatUnit.myActionPanel != null) combatUnit.myActionPanel.RefreshDynamicState();
         }
     }
 

@@ -63,16 +63,20 @@ public class PassiveBuffTests : GameTest
     }
 
     [Fact]
-    public void CardsSkillsHurtAndDeathAskForTheirVoicesAndTheDomainShowsItsEffect()
+    public void CardsSkillsHurtAndDeathAskForTheirVoicesAndTheDomainShowsItsEffectForItsTurn()
     {
         StartMatch("葬天帝", "桃花");
+        string domain = Do("wait 2", "click skillButton1", "click ActionPanel/confirmButton", "show");
+        Do("click endTurnButton");
+        WaitForPlay(2);
+        string domainEnded = Do("show", "as 1 NetworkPlayer#2.EndPlayPhaseEarlyServerRpc");
+        WaitForPlay(1);
         Draw(1, 7);
-        Do("as 1 NetworkPlayer#2.TakeFatigueDamageServerRpc 19", "wait 2");
-
-        string domain = Do("click skillButton1", "click ActionPanel/confirmButton", "show");
+        Do("as 1 NetworkPlayer#2.TakeFatigueDamageServerRpc 19");
         Do("click Card_7_渡客", "click OppositePanel", "click PlayerTurnPanel/confirmButton");
 
         Assert.Contains("VFX_DomainBg", domain);
+        Assert.DoesNotContain("VFX_DomainBg", domainEnded);
         Assert.Contains("[Audio] sfxSource: 领域展开", Log);
         Assert.Contains("[Audio] voiceSource: 渡客（男）", Log);
         Assert.Contains("[Audio] voiceSource: femaleHurtVoice", Log);

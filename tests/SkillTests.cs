@@ -253,7 +253,9 @@ public class SkillTests : GameTest
                 Assert.True(domain ? HandManager.Instance.skillDiscardMode : HandManager.Instance.multiSelectDiscardMode);
                 for (int i = 1; i <= cards; i++) Do($"click Card_*#{i}");
                 Do(damage > 0 ? "click OppositePanel" : "wait 0", "click PlayerTurnPanel/confirmButton");
-                Assert.Equal(cards, Do("show").Split("DiscardCard_").Length - 1);
+                string screen = Do("show");
+                Assert.Equal(cards, screen.Split("DiscardCard_").Length - 1);
+                Assert.Contains($"skillButton2: button \"{Skill(1, 2).skillName} / 冷却 {Skill(1, 2).cooldown}\" [disabled]", screen);
             }
             else Do($"as 1 NetworkPlayer#2.{(domain ? "SkillDiscardCard" : damage > 0 ? "TianGangDiscard" : "QQSpaceDiscard")}ServerRpc {ids} {(damage > 0 ? "1" : "")}");
 
