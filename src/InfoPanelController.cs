@@ -96,7 +96,7 @@ public class InfoPanelController : MonoBehaviour
                 bg.color = ballColor;
             }
             // 设置圆球内部的数字文本
-            var txt = newBall.GetComponentInChildren<Text>();
+            var txt = newBall.GetComponentInChildren<Text>(true);
             if (txt != null)
             {
                 txt.text = atkValue.ToString();

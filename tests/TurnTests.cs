@@ -309,7 +309,7 @@ public class TurnTests : GameTest
         Do("hover handArea/Card_10_*");
         Assert.Equal(("双刃斩击", "2"), (T("Tooltip/titleText"), T("Tooltip/costText")));
         Assert.StartsWith("造成1+攻击力的真实伤害", T("Tooltip/descText"));
-        Assert.Equal(("双刃斩击", "2"), (T("InfoPanel/nameText"), T("InfoPanel/costText")));
+        Assert.Equal(("双刃斩击", "2", "1"), (T("InfoPanel/nameText"), T("InfoPanel/costText"), T("InfoPanel/atkValue")));
         Do("leave handArea/Card_10_*");
         Assert.False(Shown("InfoPanel"));
         Assert.False(Shown("Tooltip/titleText"));
