@@ -181,8 +181,8 @@ public class RoomRpcHandler : NetworkBehaviour
             // 通知所有客户端游戏开始
             NotifyGameStartClientRpc(room.RoomId.ToString());
 
-            // 通过 RoomManager 触发游戏开始事件
-            if (RoomManager.Instance != null)
+            // 通过 RoomManager 触发游戏开始事件（Host 的本地客户端已由上面的 ClientRpc 触发）
+            if (RoomManager.Instance != null && !IsClient)
             {
                 RoomManager.Instance.InvokeGameStart(new List<NetworkPlayerData>(), room.RoomId.ToString());
             }
@@ -249,7 +249,7 @@ public class RoomRpcHandler : NetworkBehaviour
     }
     
     [ClientRpc]
-    private void SyncRoomListClientRpc(int count,
+    private void SyncRoomListClientRpc(int offset, int count,
         FixedString64Bytes id0, ulong creator0, int players0,
         ulong p0_0, ulong p0_1, ulong p0_2, ulong p0_3,
         FixedString64Bytes id1, ulong creator1, int players1,
@@ -257,18 +257,19 @@ public class RoomRpcHandler : NetworkBehaviour
         FixedString64Bytes id2, ulong creator2, int players2,
         ulong p2_0, ulong p2_1, ulong p2_2, ulong p2_3,
         FixedString64Bytes id3, ulong creator3, int players3,
-        ulong p3_0, ulong p3_1, ulong p3_2, ulong p3_3)
+        ulong p3_0, ulong p3_1, ulong p3_2, ulong p3_3, ClientRpcParams clientRpcParams = default)
     {
         if (NetworkManager == null || !NetworkManager.IsListening) return;
+        if (clientRpcParams.Send.TargetClientIds != null && !System.Linq.Enumerable.Contains(clientRpcParams.Send.TargetClientIds, NetworkManager.LocalClientId)) return;
         
         Debug.Log($"[RoomRpcHandler] SyncRoomListClientRpc received: count={count}, IsServer={IsServer}, IsHost={IsHost}");
         
         if (RoomManager.Instance == null) return;
         
         List<RoomInfoSnapshot> rooms = RoomManager.Instance.LocalRoomCache;
-        rooms.Clear();
+        if (offset == 0) rooms.Clear(); // 每批最多 4 个房间，第一批清空缓存
         
-        if (count > 0)
+        if (count > offset)
         {
             rooms.Add(new RoomInfoSnapshot
             {
@@ -276,7 +277,7 @@ public class RoomRpcHandler : NetworkBehaviour
                 PlayerId0 = p0_0, PlayerId1 = p0_1, PlayerId2 = p0_2, PlayerId3 = p0_3
             });
         }
-        if (count > 1)
+        if (count > offset + 1)
         {
             rooms.Add(new RoomInfoSnapshot
             {
@@ -284,7 +285,7 @@ public class RoomRpcHandler : NetworkBehaviour
                 PlayerId0 = p1_0, PlayerId1 = p1_1, PlayerId2 = p1_2, PlayerId3 = p1_3
             });
         }
-        if (count > 2)
+        if (count > offset + 2)
         {
             rooms.Add(new RoomInfoSnapshot
             {
@@ -292,7 +293,7 @@ public class RoomRpcHandler : NetworkBehaviour
                 PlayerId0 = p2_0, PlayerId1 = p2_1, PlayerId2 = p2_2, PlayerId3 = p2_3
             });
         }
-        if (count > 3)
+        if (count > offset + 3)
         {
             rooms.Add(new RoomInfoSnapshot
             {
@@ -309,30 +310,37 @@ public class RoomRpcHandler : NetworkBehaviour
     private void SyncRoomListToAll()
     {
         Debug.Log($"[RoomRpcHandler] SyncRoomListToAll: _rooms.Count={_rooms.Count}");
-        SyncRoomListClientRpc(
-            _rooms.Count,
-            GetRoomId(0), GetCreatorId(0), GetPlayers(0),
-            GetPid(0, 0), GetPid(0, 1), GetPid(0, 2), GetPid(0, 3),
-            GetRoomId(1), GetCreatorId(1), GetPlayers(1),
-            GetPid(1, 0), GetPid(1, 1), GetPid(1, 2), GetPid(1, 3),
-            GetRoomId(2), GetCreatorId(2), GetPlayers(2),
-            GetPid(2, 0), GetPid(2, 1), GetPid(2, 2), GetPid(2, 3),
-            GetRoomId(3), GetCreatorId(3), GetPlayers(3),
-            GetPid(3, 0), GetPid(3, 1), GetPid(3, 2), GetPid(3, 3));
+        for (int o = 0; o == 0 || o < _rooms.Count; o += 4)
+        {
+            SyncRoomListClientRpc(
+                o, _rooms.Count,
+                GetRoomId(o), GetCreatorId(o), GetPlayers(o),
+                GetPid(o, 0), GetPid(o, 1), GetPid(o, 2), GetPid(o, 3),
+                GetRoomId(o + 1), GetCreatorId(o + 1), GetPlayers(o + 1),
+                GetPid(o + 1, 0), GetPid(o + 1, 1), GetPid(o + 1, 2), GetPid(o + 1, 3),
+                GetRoomId(o + 2), GetCreatorId(o + 2), GetPlayers(o + 2),
+                GetPid(o + 2, 0), GetPid(o + 2, 1), GetPid(o + 2, 2), GetPid(o + 2, 3),
+                GetRoomId(o + 3), GetCreatorId(o + 3), GetPlayers(o + 3),
+                GetPid(o + 3, 0), GetPid(o + 3, 1), GetPid(o + 3, 2), GetPid(o + 3, 3));
+        }
     }
     
     private void SyncRoomListToClient(ulong clientId)
     {
-        SyncRoomListClientRpc(
-            _rooms.Count,
-            GetRoomId(0), GetCreatorId(0), GetPlayers(0),
-            GetPid(0, 0), GetPid(0, 1), GetPid(0, 2), GetPid(0, 3),
-            GetRoomId(1), GetCreatorId(1), GetPlayers(1),
-            GetPid(1, 0), GetPid(1, 1), GetPid(1, 2), GetPid(1, 3),
-            GetRoomId(2), GetCreatorId(2), GetPlayers(2),
-            GetPid(2, 0), GetPid(2, 1), GetPid(2, 2), GetPid(2, 3),
-            GetRoomId(3), GetCreatorId(3), GetPlayers(3),
-            GetPid(3, 0), GetPid(3, 1), GetPid(3, 2), GetPid(3, 3));
+        for (int o = 0; o == 0 || o < _rooms.Count; o += 4)
+        {
+            SyncRoomListClientRpc(
+                o, _rooms.Count,
+                GetRoomId(o), GetCreatorId(o), GetPlayers(o),
+                GetPid(o, 0), GetPid(o, 1), GetPid(o, 2), GetPid(o, 3),
+                GetRoomId(o + 1), GetCreatorId(o + 1), GetPlayers(o + 1),
+                GetPid(o + 1, 0), GetPid(o + 1, 1), GetPid(o + 1, 2), GetPid(o + 1, 3),
+                GetRoomId(o + 2), GetCreatorId(o + 2), GetPlayers(o + 2),
+                GetPid(o + 2, 0), GetPid(o + 2, 1), GetPid(o + 2, 2), GetPid(o + 2, 3),
+                GetRoomId(o + 3), GetCreatorId(o + 3), GetPlayers(o + 3),
+                GetPid(o + 3, 0), GetPid(o + 3, 1), GetPid(o + 3, 2), GetPid(o + 3, 3),
+                new ClientRpcParams { Send = new ClientRpcSendParams { TargetClientIds = new ulong[] { clientId } } });
+        }
     }
     
     private FixedString64Bytes GetRoomId(int i) => i < _rooms.Count ? _rooms[i].RoomId : default;

@@ -75,6 +75,19 @@ public class LobbyTests : GameTest
     }
 
     [Fact]
+    public void L5_MoreThanFourRoomsAllShow()
+    {
+        Do("click StartHostBtn");
+        for (int i = 1; i <= 5; i++) Do("client", $"as {i} RoomRpcHandler.CreateRoomServerRpc r{i}");
+
+        Do("click RefreshBtn");
+
+        string screen = Show;
+        Assert.Contains("Room: r1 | Players: 1/4", screen);
+        Assert.Contains("Room: r5 | Players: 1/4", screen);
+    }
+
+    [Fact]
     public void L6_JoinRaisesTheCountAndAFullRoomRefuses()
     {
         Do("click StartHostBtn", "client", "as 1 RoomRpcHandler.CreateRoomServerRpc r2", "click jointRoom");
@@ -126,6 +139,7 @@ public class LobbyTests : GameTest
 
         Assert.Equal("GameScene", SceneManager.GetActiveScene().name);
         Assert.Contains("HeroSelectPanel\n      timerText: \"29\"", Show.Replace("\r", ""));
+        Assert.Equal(2, Log.Split("[UIManager] 游戏开始").Length);
     }
 
     [Theory]
