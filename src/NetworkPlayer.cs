@@ -532,11 +532,11 @@ public class NetworkPlayer : NetworkBehaviour
             actualCost = 1;
         }
 
-        // 降半speed花费（已有机制）
-        if (BuffManager.Instance != null && BuffManager.Instance.HasBuff(networkSeatId.Value, BuffType.CostHalf) && actualCost <= 10)
+        // 降半speed花费（已有机制）：出牌公告时才消耗 buff，被拒绝的牌不消耗
+        bool costHalved = BuffManager.Instance != null && BuffManager.Instance.HasBuff(networkSeatId.Value, BuffType.CostHalf) && actualCost <= 10;
+        if (costHalved)
         {
             actualCost = (actualCost + 1) / 2;
-            BuffManager.Instance.RemoveBuff(networkSeatId.Value, BuffType.CostHalf);
         }
 
         // 法力状态处理（步骤 6.1）
@@ -588,6 +588,19 @@ public class NetworkPlayer : NetworkBehaviour
             }
         }
 
+        // 无懈可击在反制阶段中：检查卡牌是否已被反制（未公告出牌前返还）
+        if (TurnManager.Instance != null && TurnManager.Instance.IsCounterPhaseActive() && cardData.cardId == 41 && TurnManager.Instance.IsCardCountered())
+        {
+            // 返还mana
+            currentMana.Value += actualCost;
+            // 返还手牌
+            handCards.Insert(cardIndex, cardData);
+            SyncHandCountToCombatUnit();
+            ShowSkillTip("已被反制，无需再次反制");
+            return;
+        }
+
+        if (costHalved) BuffManager.Instance.RemoveBuff(networkSeatId.Value, BuffType.CostHalf);
         SyncDiscardPileClientRpc(cardData.cardId);
         NotifyOpponentCardPlayedClientRpc(cardData.cardId);
         // 通知客户端播放出牌语音（独立 AudioSource 不被打断）
@@ -599,19 +612,6 @@ public class NetworkPlayer : NetworkBehaviour
             // 1. 无懈可击卡（ID=41）在反制阶段中可以执行
             if (TurnManager.Instance != null && TurnManager.Instance.IsCounterPhaseActive() && cardData.cardId == 41)
             {
-
-                // 检查卡牌是否已被反制
-                if (TurnManager.Instance.IsCardCountered())
-                {
-                    // 返还mana
-                    currentMana.Value += actualCost;
-                    // 返还手牌
-                    handCards.Insert(cardIndex, cardData);
-                    SyncHandCountToCombatUnit();
-                    ShowSkillTip("已被反制，无需再次反制");
-                    return;
-                }
-
                 // 无懈可击在反制阶段立即执行（中断当前反制结算）
                 try
                 {

@@ -203,9 +203,11 @@ public class TurnTests : GameTest
         StartMatch("葬天帝", "桃花");
         PlayPhaseOf(1);
         Give(1, cardId);
+        BuffManager.Instance.ApplyBuff(1, BuffType.CostHalf, 1, 1);
         Do($"click Card_{cardId}_*", "click " + Confirm, "wait 0.5");
         Assert.Equal(tip, T("PlayerTurnPanel/tipText"));
         Assert.Equal(8, P(1).currentMana.Value);
+        Assert.True(BuffManager.Instance.HasBuff(1, BuffType.CostHalf)); // kept for the next card
         Assert.Contains(P(1).HandCards.ToList(), c => c.cardId == cardId);
         Assert.True(Shown($"handArea/Card_{cardId}_*"));
         Assert.False(Shown("discardPileArea/DiscardCard_*")); // never announced as played
