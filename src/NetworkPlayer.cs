@@ -1485,6 +1485,20 @@ public class NetworkPlayer : NetworkBehaviour
         if (!IsServer) return;
         if (cardIds.Length < 2) return;
 
+        // 检查游戏阶段
+        if (TurnManager.Instance != null)
+        {
+            TurnPhase currentPhase = TurnManager.Instance.currentPhase.Value;
+            int currentActiveSeat = TurnManager.Instance.activePlayerSeatId.Value;
+
+            if (currentPhase != TurnPhase.Play || currentActiveSeat != networkSeatId.Value)
+            {
+                Debug.LogWarning($"[NetworkPlayer] 非出牌阶段或非当前回合");
+                return;
+            }
+        }
+
+        int discarded = 0;
         for (int i = 0; i < cardIds.Length; i++)
         {
             int cardIndex = -1;
@@ -1501,9 +1515,11 @@ public class NetworkPlayer : NetworkBehaviour
                 int discardedId = handCards[cardIndex].cardId;
                 handCards.RemoveAt(cardIndex);
                 SyncDiscardPileClientRpc(discardedId);
+                discarded++;
             }
         }
         SyncHandCountToCombatUnit();
+        if (discarded < 2) return; // 手中没有这2张牌：不回费不摸牌
         currentMana.Value = Mathf.Min(currentMana.Value + 1, manaCap.Value);
         EffectUtils.SyncToCombatUnit(this);
         SyncCombatStatsToAll();
@@ -1519,7 +1535,25 @@ public class NetworkPlayer : NetworkBehaviour
     public void TianGangDiscardServerRpc(int[] cardIds, int targetSeatId)
     {
         if (!IsServer) return;
-        int n = cardIds.Length;
+        // 检查游戏阶段
+        if (TurnManager.Instance != null)
+        {
+            TurnPhase currentPhase = TurnManager.Instance.currentPhase.Value;
+            int currentActiveSeat = TurnManager.Instance.activePlayerSeatId.Value;
+
+            if (currentPhase != TurnPhase.Play || currentActiveSeat != networkSeatId.Value)
+            {
+                Debug.LogWarning($"[NetworkPlayer] 非出牌阶段或非当前回合");
+                return;
+            }
+        }
+        if (skillCooldowns[1] > 0) return; // 天罡（skill2）冷却中
+
+        // 只计手中实际持有的牌
+        var held = new System.Collections.Generic.List<int>();
+        for (int i = 0; i < handCards.Count; i++) held.Add(handCards[i].cardId);
+        int n = 0;
+        foreach (int cardId in cardIds) if (held.Remove(cardId)) n++;
         if (n <= 0) return;
 
         // 法力检查（含临时 mana 支持）

@@ -263,7 +263,29 @@ public class SkillTests : GameTest
             Assert.Equal(pp + mana, me.currentMana.Value);
             Assert.Equal(hp - damage, P(other).currentHealth.Value);
             Assert.Equal(Skill(seat, 2).cooldown, Cooldown(seat, 2));
+            if (damage > 0)
+            {
+                Do($"as {seat - 1} NetworkPlayer#{seat}.TianGangDiscardServerRpc {me.HandCards[0].cardId} {other}"); // 冷却中
+                Assert.Equal((hand - cards + drawn, pp + mana), (me.currentHandCount, me.currentMana.Value));
+            }
         }
+    }
+
+    [Theory]
+    [InlineData("葬天帝", "QQSpaceDiscardServerRpc 998,999", true)]        // cards it does not hold
+    [InlineData("葬天帝", "QQSpaceDiscardServerRpc HELD", false)]          // outside its play phase
+    [InlineData("玉黄大帝", "TianGangDiscardServerRpc 998,999 1", true)]
+    [InlineData("玉黄大帝", "TianGangDiscardServerRpc HELD 1", false)]
+    public void DiscardSkillRpcsDoNothingForCardsNotHeldOrOutsideThePlayPhase(string hero, string rpc, bool ownPhase)
+    {
+        StartMatch(hero, hero);
+        PlayOf(ownPhase ? 2 : 1);
+        NetworkPlayer me = P(2);
+        int hand = me.currentHandCount, pp = me.currentMana.Value, hp = P(1).currentHealth.Value;
+
+        Do("as 1 NetworkPlayer#2." + rpc.Replace("HELD", $"{me.HandCards[0].cardId},{me.HandCards[1].cardId}"));
+
+        Assert.Equal((hand, pp, hp), (me.currentHandCount, me.currentMana.Value, P(1).currentHealth.Value));
     }
 
     [Fact]
