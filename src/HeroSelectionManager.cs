@@ -1054,9 +1054,10 @@ public class HeroSelectionManager : NetworkBehaviour
 
         PanelManager.Instance?.Close("HeroSelectPanel");
 
-        // Every player (host or joined client) with nothing highlighted asks for a random hero; the
-        // ServerRpc reads the asking client's id as sender. The dedicated server has no player and asks nothing.
-        if (_selectedHero == null && IsClient)
+        // Every player (host or joined client) asks for a random hero, highlighted or not; the ServerRpc
+        // reads the asking client's id as sender and refuses one who already confirmed. The dedicated
+        // server has no player and asks nothing.
+        if (IsClient)
         {
             RequestRandomHeroServerRpc();
         }

@@ -94,6 +94,17 @@ public class HeroSelectionTests : GameTest
     }
 
     [Fact]
+    public void H4_OnTimeoutAHighlightedButUnconfirmedHostGetsARandomHero()
+    {
+        OpenSelection(1);
+        Do("click 葬天帝", "as 1 HeroSelectionManager.ConfirmSelectionServerRpc 桃花", "wait 31");
+
+        var np = NetworkPlayer.GetBySeatId(1);
+        Assert.NotNull(np);
+        Assert.Contains($"Player 0 timed out, assigned random hero: {np.RoleName}", Log);
+    }
+
+    [Fact]
     public void M1_AfterAllPickedFiveCardsEachThenPrepareAndPlay()
     {
         StartMatch("葬天帝", "桃花");
