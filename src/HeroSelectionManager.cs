@@ -50,6 +50,7 @@ public class HeroSelectionManager : NetworkBehaviour
     // 内部状态
     private float _currentTime;
     private bool _isSelecting;
+    private bool _allSelected; // 服务器：本轮已全部确认，之后的确认不再受理
     private CharacterData _selectedHero;
     private int _selectedIndex = -1;
     private List<CharacterData> _heroOptions = new List<CharacterData>();
@@ -112,6 +113,7 @@ public class HeroSelectionManager : NetworkBehaviour
         _selectedHero = null;
         _selectedIndex = -1;
         _heroOptions.Clear();
+        _allSelected = false;
 
         // 服务器端分配座位（用于后续生成网络玩家）
         if (isServer)
@@ -384,6 +386,8 @@ public class HeroSelectionManager : NetworkBehaviour
     {
         // 安全检查
         if (!NetworkManager.Singleton.IsListening) return;
+        // Once everyone has confirmed, the round is settled: a late confirmation changes nothing.
+        if (_allSelected) return;
 
         // The player id is taken from the RPC sender, not from the payload.
         ulong playerId = rpcParams.Receive.SenderClientId;
@@ -429,6 +433,7 @@ public class HeroSelectionManager : NetworkBehaviour
         // confirmation, both manual and random.
         if (_playerConfirmed.Count >= totalPlayers)
         {
+            _allSelected = true;
             Debug.Log("[HeroSelection] All players confirmed! Calling NotifyAllPlayersSelected...");
             // The event is raised on the server before networked players are spawned.
             OnAllPlayersSelected?.Invoke();

@@ -81,6 +81,18 @@ public class HeroSelectionTests : GameTest
     }
 
     [Fact]
+    public void H3_AConfirmationAfterEveryoneHasConfirmedChangesNothing()
+    {
+        OpenSelection(1);
+        Do("click 葬天帝", "click HeroSelectPanel/confirmButton", "as 1 HeroSelectionManager.ConfirmSelectionServerRpc 桃花",
+            "as 1 HeroSelectionManager.ConfirmSelectionServerRpc 黄止水", "wait 0.5");
+
+        Assert.Equal(2, NetworkPlayer.GetAllPlayers().Count);
+        Assert.Equal("桃花", NetworkPlayer.GetBySeatId(2).RoleName);
+        Assert.NotNull(GameObject.Find("PlayerUIAnchor3/Hero_桃花_Seat2"));
+    }
+
+    [Fact]
     public void H4_OnTimeoutAJoinedPlayerGetsARandomHero()
     {
         Do("type IPInputField 127.0.0.1", "click StartClientBtn", "client", "type RoomNameInput j1", "click CreateBtn",
