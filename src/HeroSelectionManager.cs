@@ -113,6 +113,8 @@ public class HeroSelectionManager : NetworkBehaviour
         _selectedHero = null;
         _selectedIndex = -1;
         _heroOptions.Clear();
+        _playerSelections.Clear();
+        _playerConfirmed.Clear();
         _allSelected = false;
 
         // 服务器端分配座位（用于后续生成网络玩家）

@@ -93,6 +93,17 @@ public class HeroSelectionTests : GameTest
     }
 
     [Fact]
+    public void H3_ANewSelectionRoundForgetsTheLastRoundsConfirmations()
+    {
+        OpenSelection(1);
+        Do("click 葬天帝", "click HeroSelectPanel/confirmButton", "as 0 HeroSelectionManager.StartHeroSelection",
+            "as 1 HeroSelectionManager.ConfirmSelectionServerRpc 桃花", "wait 0.5");
+
+        Assert.Null(NetworkPlayer.GetBySeatId(1));
+        Assert.True(PanelManager.Instance.IsOpen("HeroSelectPanel"));
+    }
+
+    [Fact]
     public void H4_OnTimeoutAJoinedPlayerGetsARandomHero()
     {
         Do("type IPInputField 127.0.0.1", "click StartClientBtn", "client", "type RoomNameInput j1", "click CreateBtn",
