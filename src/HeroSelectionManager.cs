@@ -1097,8 +1097,10 @@ public class HeroSelectionManager : NetworkBehaviour
     {
         if (_isSelecting)
         {
-            // Does nothing unless a selection is in progress.
-            StartCoroutine(SelectionTimer());
+            // Does nothing unless a selection is in progress. The running countdown is stopped first,
+            // so only one timer counts down.
+            if (_timerCoroutine != null) StopCoroutine(_timerCoroutine);
+            _timerCoroutine = StartCoroutine(SelectionTimer());
         }
     }
 
