@@ -561,6 +561,8 @@ public class HeroSelectionManager : NetworkBehaviour
             catch (Exception e)
             {
                 Debug.LogError($"[HeroSelection] Spawn FAILED: {e.Message}\n{e.StackTrace}");
+                Destroy(npGO);
+                continue;
             }
 
             // 设置座位号和角色
