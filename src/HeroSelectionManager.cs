@@ -50,6 +50,7 @@ public class HeroSelectionManager : NetworkBehaviour
     // 内部状态
     private float _currentTime;
     private bool _isSelecting;
+    private bool _allSelected; // 服务器：本轮已全部确认，之后的确认不再受理
     private CharacterData _selectedHero;
     private int _selectedIndex = -1;
     private List<CharacterData> _heroOptions = new List<CharacterData>();
@@ -112,6 +113,9 @@ public class HeroSelectionManager : NetworkBehaviour
         _selectedHero = null;
         _selectedIndex = -1;
         _heroOptions.Clear();
+        _playerSelections.Clear();
+        _playerConfirmed.Clear();
+        _allSelected = false;
 
         // 服务器端分配座位（用于后续生成网络玩家）
         if (isServer)
@@ -384,6 +388,8 @@ public class HeroSelectionManager : NetworkBehaviour
     {
         // 安全检查
         if (!NetworkManager.Singleton.IsListening) return;
+        // Once everyone has confirmed, the round is settled: a late confirmation changes nothing.
+        if (_allSelected) return;
 
         // The player id is taken from the RPC sender, not from the payload.
         ulong playerId = rpcParams.Receive.SenderClientId;
@@ -429,6 +435,7 @@ public class HeroSelectionManager : NetworkBehaviour
         // confirmation, both manual and random.
         if (_playerConfirmed.Count >= totalPlayers)
         {
+            _allSelected = true;
             Debug.Log("[HeroSelection] All players confirmed! Calling NotifyAllPlayersSelected...");
             // The event is raised on the server before networked players are spawned.
             OnAllPlayersSelected?.Invoke();
@@ -554,6 +561,8 @@ public class HeroSelectionManager : NetworkBehaviour
             catch (Exception e)
             {
                 Debug.LogError($"[HeroSelection] Spawn FAILED: {e.Message}\n{e.StackTrace}");
+                Destroy(npGO);
+                continue;
             }
 
             // 设置座位号和角色
@@ -1054,9 +1063,10 @@ public class HeroSelectionManager : NetworkBehaviour
 
         PanelManager.Instance?.Close("HeroSelectPanel");
 
-        // Every player (host or joined client) with nothing highlighted asks for a random hero; the
-        // ServerRpc reads the asking client's id as sender. The dedicated server has no player and asks nothing.
-        if (_selectedHero == null && IsClient)
+        // Every player (host or joined client) asks for a random hero, highlighted or not; the ServerRpc
+        // reads the asking client's id as sender and refuses one who already confirmed. The dedicated
+        // server has no player and asks nothing.
+        if (IsClient)
         {
             RequestRandomHeroServerRpc();
         }
@@ -1089,8 +1099,10 @@ public class HeroSelectionManager : NetworkBehaviour
     {
         if (_isSelecting)
         {
-            // Does nothing unless a selection is in progress.
-            StartCoroutine(SelectionTimer());
+            // Does nothing unless a selection is in progress. The running countdown is stopped first,
+            // so only one timer counts down.
+            if (_timerCoroutine != null) StopCoroutine(_timerCoroutine);
+            _timerCoroutine = StartCoroutine(SelectionTimer());
         }
     }
 

@@ -81,6 +81,29 @@ public class HeroSelectionTests : GameTest
     }
 
     [Fact]
+    public void H3_AConfirmationAfterEveryoneHasConfirmedChangesNothing()
+    {
+        OpenSelection(1);
+        Do("click 葬天帝", "click HeroSelectPanel/confirmButton", "as 1 HeroSelectionManager.ConfirmSelectionServerRpc 桃花",
+            "as 1 HeroSelectionManager.ConfirmSelectionServerRpc 黄止水", "wait 0.5");
+
+        Assert.Equal(2, NetworkPlayer.GetAllPlayers().Count);
+        Assert.Equal("桃花", NetworkPlayer.GetBySeatId(2).RoleName);
+        Assert.NotNull(GameObject.Find("PlayerUIAnchor3/Hero_桃花_Seat2"));
+    }
+
+    [Fact]
+    public void H3_ANewSelectionRoundForgetsTheLastRoundsConfirmations()
+    {
+        OpenSelection(1);
+        Do("click 葬天帝", "click HeroSelectPanel/confirmButton", "as 0 HeroSelectionManager.StartHeroSelection",
+            "as 1 HeroSelectionManager.ConfirmSelectionServerRpc 桃花", "wait 0.5");
+
+        Assert.Null(NetworkPlayer.GetBySeatId(1));
+        Assert.True(PanelManager.Instance.IsOpen("HeroSelectPanel"));
+    }
+
+    [Fact]
     public void H4_OnTimeoutAJoinedPlayerGetsARandomHero()
     {
         Do("type IPInputField 127.0.0.1", "click StartClientBtn", "client", "type RoomNameInput j1", "click CreateBtn",
@@ -91,6 +114,17 @@ public class HeroSelectionTests : GameTest
         Assert.Equal(1UL, np.OwnerClientId);
         Assert.Contains(np.RoleName, GameData.Heroes.Select(h => h.characterName));
         Assert.Contains($"Player 1 timed out, assigned random hero: {np.RoleName}", Log);
+    }
+
+    [Fact]
+    public void H4_OnTimeoutAHighlightedButUnconfirmedHostGetsARandomHero()
+    {
+        OpenSelection(1);
+        Do("click 葬天帝", "as 1 HeroSelectionManager.ConfirmSelectionServerRpc 桃花", "wait 31");
+
+        var np = NetworkPlayer.GetBySeatId(1);
+        Assert.NotNull(np);
+        Assert.Contains($"Player 0 timed out, assigned random hero: {np.RoleName}", Log);
     }
 
     [Fact]
