@@ -963,7 +963,8 @@ public class NetworkPlayer : NetworkBehaviour
             switch (cardData.cardType)
             {
                 case CardType.Attack:
-                    DealDamage(cardData.ad);  // 使用卡牌自身的AD
+                    // 使用卡牌自身的AD，打向所选目标（计算防御与护盾）
+                    if (target != null) EffectUtils.ApplyDamageToTarget(target, Mathf.Max(0, cardData.ad - target.currentDef), false, networkSeatId.Value);
                     break;
                 case CardType.Defense:
                     GainShield(cardData.dp, networkSeatId.Value);  // 护盾来源=自己

@@ -195,6 +195,8 @@ public partial class SharedDeckManager : NetworkBehaviour
     public void RequestDrawCardServerRpc(ServerRpcParams param = default)
     {
         ulong senderClientId = param.Receive.SenderClientId;
+        // 抽牌由服务器按回合规则发起（准备阶段、卡牌与技能效果），客户端不能自行要牌
+        if (senderClientId != NetworkManager.ServerClientId) return;
         RequestDrawCardForPlayer(senderClientId, 1);
     }
     

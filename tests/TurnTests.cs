@@ -341,6 +341,7 @@ public class TurnTests : GameTest
     [InlineData("as 1 NetworkPlayer#2.PlayComboCardServerRpc 4")]
     [InlineData("as 1 NetworkPlayer#2.PlayCardServerRpc 41 2")]  // card 41 outside a response window
     [InlineData("as 0 NetworkPlayer#1.DiscardCardServerRpc 1")]  // discarding in Play
+    [InlineData("as 1 SharedDeckManager.RequestDrawCardServerRpc")] // draws are the server's
     public void PhaseGateRefusesPlaysOutsideTheirPhase(string rpc)
     {
         StartMatch("葬天帝", "桃花");
