@@ -3,6 +3,7 @@ using Unity.Netcode.Transports.UTP;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
+using System.Collections;
 using System.Collections.Generic;
 using UnityEngine.SceneManagement;
 using Unity.Collections;
@@ -155,7 +156,14 @@ public class UIManager : MonoBehaviour
             ut = _netManager.gameObject.AddComponent<UnityTransport>();
         }
         ut.SetConnectionData("0.0.0.0", 7777);
-        _netManager.StartHost();
+        StartCoroutine(AfterShutdown(() => _netManager.StartHost()));
+    }
+
+    /// <summary>Shutdown 在帧末才完成，期间 StartHost/StartClient 会被拒绝：等关闭完成再启动</summary>
+    private IEnumerator AfterShutdown(System.Action start)
+    {
+        while (_netManager.ShutdownInProgress) yield return null;
+        start();
     }
 
     private void OnClickStartClient()
@@ -184,7 +192,7 @@ public class UIManager : MonoBehaviour
             _netManager.Shutdown();
         }
 
-        ConnectToServer(ip, port);
+        StartCoroutine(AfterShutdown(() => ConnectToServer(ip, port)));
     }
 
     private void OnClickCreateRoom()

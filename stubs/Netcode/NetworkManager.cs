@@ -88,6 +88,8 @@ namespace Unity.Netcode
         public bool IsHost { get; private set; }
         public bool IsClient { get; private set; }
         public bool IsListening { get; private set; }
+        /// <summary>The stand-in's Shutdown finishes before it returns, so no shutdown is ever left in progress.</summary>
+        public bool ShutdownInProgress => false;
         public bool IsConnectedClient { get; private set; }
 
         public event Action<ulong> OnClientConnectedCallback;
