@@ -141,8 +141,8 @@ public class TurnTests : GameTest
         P(1).currentHealth.Value = 15;
         Give(1, new NetworkCardData { cardId = 60, cost = 1, ad = 3, dp = 2, heal = 2, cardType = type, targetType = TargetType.Enemy });
         Play(1, 60, 2);
-        var got = (P(2).currentHealth.Value, P(1).currentShield.Value, P(1).currentHealth.Value);
-        Assert.Equal(type == CardType.Attack ? (17, 5, 15) : type == CardType.Defense ? (20, 7, 15) : (20, 5, 17), got);
+        var got = (P(2).currentHealth.Value, P(2).currentShield.Value, P(1).currentShield.Value, P(1).currentHealth.Value);
+        Assert.Equal(type == CardType.Attack ? (20, 7, 5, 15) : type == CardType.Defense ? (20, 10, 7, 15) : (20, 10, 5, 17), got); // the attack hits the target's shield
     }
 
     [Fact]
