@@ -884,9 +884,9 @@ public partial class HandManager : MonoBehaviour
     public void RemoveCardsFromEnd(int count)
     {
         if (handArea == null) return;
-        for (int i = 0; i < count && handArea.childCount > 0; i++)
+        for (int i = 0; i < count && i < handArea.childCount; i++)
         {
-            Destroy(handArea.GetChild(handArea.childCount - 1).gameObject);
+            Destroy(handArea.GetChild(handArea.childCount - 1 - i).gameObject);
         }
     }
 

@@ -272,6 +272,15 @@ public class TurnTests : GameTest
     }
 
     [Fact]
+    public void M8_RemovingCardsFromTheEndRemovesThatMany()
+    {
+        StartMatch("葬天帝", "桃花");
+        int before = HandManager.Instance.handArea.childCount;
+        Do("as 0 NetworkPlayer#1.RemoveHandCardClientRpc 2", "wait 0.1");
+        Assert.Equal(before - 2, HandManager.Instance.handArea.childCount);
+    }
+
+    [Fact]
     public void M9_CancelLowersTheCardsAndClearsTheHighlights()
     {
         StartMatch("葬天帝", "桃花");
