@@ -271,7 +271,7 @@ public class OtherPlayerPanelController : MonoBehaviour, IPointerClickHandler
     {
         if (grid == null) return;
         
-        int totalCount = grid.childCount;
+        int totalCount = dpObjects.Count;
         if (shadowCount < 0) shadowCount = 0;
         if (shadowCount > totalCount) shadowCount = totalCount;
 
@@ -280,7 +280,7 @@ public class OtherPlayerPanelController : MonoBehaviour, IPointerClickHandler
 
         for (int i = 0; i < totalCount; i++)
         {
-            Transform dpTransform = grid.GetChild(i);
+            Transform dpTransform = dpObjects[i].transform;
             
             // Prefer the Image on the root node, otherwise look in the child nodes
             Image img = dpTransform.GetComponent<Image>() ?? dpTransform.GetComponentInChildren<Image>(); 

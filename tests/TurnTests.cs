@@ -341,6 +341,18 @@ public class TurnTests : GameTest
         Assert.Equal("桃花·渴血", T("OppositePanel/buffContainer/BuffIcon/buffName"));
     }
 
+    [Fact]
+    public void I5_ShadowShieldIconsStayPurpleWhenTheShieldDrops()
+    {
+        StartMatch("玉黄大帝·二", "黄止水");
+        PlayPhaseOf(1);
+        Do("as 0 NetworkPlayer#1.CastSkillServerRpc 0 2", "as 1 NetworkPlayer#2.GainShieldServerRpc 3", "wait 0.1"); // 影役: one shadow shield
+        PlayPhaseOf(2); // the shield resets at seat 2's turn start, the shadow shield stays
+        Transform dp = Commands.Find("OppositePanel/dpGrid", out _).transform;
+        Assert.Equal(new[] { true },
+            Enumerable.Range(0, dp.childCount).Select(i => dp.GetChild(i).GetComponent<Image>().color.Equals(new Color(0.78f, 0f, 1f))));
+    }
+
     // ---------------------------------------------------------------- rules
 
     [Theory]
