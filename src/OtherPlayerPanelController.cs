@@ -128,6 +128,7 @@ public class OtherPlayerPanelController : MonoBehaviour, IPointerClickHandler
             _lastDef = boundCombatUnit.currentDef;
             _lastAp = boundCombatUnit.currentAp;
             _lastMDef = boundCombatUnit.currentMDef;
+            ForceUpdateUI();
         }
     }
 
