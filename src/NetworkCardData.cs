@@ -71,6 +71,8 @@ public struct NetworkCardData : INetworkSerializable, IEquatable<NetworkCardData
                ap == other.ap &&
                dp == other.dp &&
                heal == other.heal &&
+               armor == other.armor &&
+               magicResist == other.magicResist &&
                cardType == other.cardType &&
                targetType == other.targetType &&
                damageType == other.damageType;
