@@ -130,12 +130,12 @@ public partial class HandManager : MonoBehaviour
                         multiSelectedCardIds.Remove(oldDisplay.cardData.cardID);
                     multiSelectedCardObjects.RemoveAt(0);
                 }
-                SelectCard(card);
                 var display2 = card.GetComponent<CardDisplay>();
                 if (display2 == null) display2 = card.GetComponentInChildren<CardDisplay>();
                 if (display2 != null)
                     multiSelectedCardIds.Add(display2.cardData.cardID);
                 multiSelectedCardObjects.Add(card);
+                SelectCard(card);
             }
             if (PlayerTurnPanelController.Instance != null && PlayerTurnPanelController.Instance.confirmButton != null)
                 PlayerTurnPanelController.Instance.confirmButton.interactable = multiSelectedCardIds.Count > 0;
