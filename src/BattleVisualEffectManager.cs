@@ -64,8 +64,8 @@ public class BattleVisualEffectManager : MonoBehaviour
         if (spriteMap.ContainsKey(key) && backgroundImage != null)
             backgroundImage.sprite = defaultBackgroundSprite;
 
-        var child = transform.Find("VFX_" + key);
-        if (child != null) Destroy(child.gameObject);
+        foreach (Transform child in transform)
+            if (child.name == "VFX_" + key) Destroy(child.gameObject);
     }
 }
 
