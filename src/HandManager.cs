@@ -130,12 +130,12 @@ public partial class HandManager : MonoBehaviour
                         multiSelectedCardIds.Remove(oldDisplay.cardData.cardID);
                     multiSelectedCardObjects.RemoveAt(0);
                 }
-                SelectCard(card);
                 var display2 = card.GetComponent<CardDisplay>();
                 if (display2 == null) display2 = card.GetComponentInChildren<CardDisplay>();
                 if (display2 != null)
                     multiSelectedCardIds.Add(display2.cardData.cardID);
                 multiSelectedCardObjects.Add(card);
+                SelectCard(card);
             }
             if (PlayerTurnPanelController.Instance != null && PlayerTurnPanelController.Instance.confirmButton != null)
                 PlayerTurnPanelController.Instance.confirmButton.interactable = multiSelectedCardIds.Count > 0;
@@ -884,9 +884,9 @@ public partial class HandManager : MonoBehaviour
     public void RemoveCardsFromEnd(int count)
     {
         if (handArea == null) return;
-        for (int i = 0; i < count && handArea.childCount > 0; i++)
+        for (int i = 0; i < count && i < handArea.childCount; i++)
         {
-            Destroy(handArea.GetChild(handArea.childCount - 1).gameObject);
+            Destroy(handArea.GetChild(handArea.childCount - 1 - i).gameObject);
         }
     }
 

@@ -274,6 +274,15 @@ public class TurnTests : GameTest
     }
 
     [Fact]
+    public void M8_RemovingCardsFromTheEndRemovesThatMany()
+    {
+        StartMatch("葬天帝", "桃花");
+        int before = HandManager.Instance.handArea.childCount;
+        Do("as 0 NetworkPlayer#1.RemoveHandCardClientRpc 2", "wait 0.1");
+        Assert.Equal(before - 2, HandManager.Instance.handArea.childCount);
+    }
+
+    [Fact]
     public void M9_CancelLowersTheCardsAndClearsTheHighlights()
     {
         StartMatch("葬天帝", "桃花");
@@ -332,6 +341,18 @@ public class TurnTests : GameTest
         Do("wait 10.2");
         Assert.Equal("混乱", T("StatusPanel/buffContainer/BuffIcon/buffName"));
         Assert.Equal("桃花·渴血", T("OppositePanel/buffContainer/BuffIcon/buffName"));
+    }
+
+    [Fact]
+    public void I5_ShadowShieldIconsStayPurpleWhenTheShieldDrops()
+    {
+        StartMatch("玉黄大帝·二", "黄止水");
+        PlayPhaseOf(1);
+        Do("as 0 NetworkPlayer#1.CastSkillServerRpc 0 2", "as 1 NetworkPlayer#2.GainShieldServerRpc 3", "wait 0.1"); // 影役: one shadow shield
+        PlayPhaseOf(2); // the shield resets at seat 2's turn start, the shadow shield stays
+        Transform dp = Commands.Find("OppositePanel/dpGrid", out _).transform;
+        Assert.Equal(new[] { true },
+            Enumerable.Range(0, dp.childCount).Select(i => dp.GetChild(i).GetComponent<Image>().color.Equals(new Color(0.78f, 0f, 1f))));
     }
 
     // ---------------------------------------------------------------- rules
