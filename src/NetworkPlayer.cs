@@ -1499,7 +1499,13 @@ public class NetworkPlayer : NetworkBehaviour
             }
         }
 
-        int discarded = 0;
+        // 手中须持有要弃的2张牌，否则不弃牌、不回费、不摸牌
+        var held = new System.Collections.Generic.List<int>();
+        for (int i = 0; i < handCards.Count; i++) held.Add(handCards[i].cardId);
+        int n = 0;
+        foreach (int cardId in cardIds) if (held.Remove(cardId)) n++;
+        if (n < 2) return;
+
         for (int i = 0; i < cardIds.Length; i++)
         {
             int cardIndex = -1;
@@ -1516,11 +1522,9 @@ public class NetworkPlayer : NetworkBehaviour
                 int discardedId = handCards[cardIndex].cardId;
                 handCards.RemoveAt(cardIndex);
                 SyncDiscardPileClientRpc(discardedId);
-                discarded++;
             }
         }
         SyncHandCountToCombatUnit();
-        if (discarded < 2) return; // 手中没有这2张牌：不回费不摸牌
         currentMana.Value = Mathf.Min(currentMana.Value + 1, manaCap.Value);
         EffectUtils.SyncToCombatUnit(this);
         SyncCombatStatsToAll();
