@@ -620,6 +620,7 @@ public static class EffectUtils
     {
         if (changed == null || delta == 0) return;
         if (BuffManager.Instance == null) return;
+        if (!BuffManager.Instance.HasBuff(changed.seatId, BuffType.HPShare)) return;
 
         var allPlayers = NetworkPlayer.GetAllPlayers();
         if (allPlayers == null) return;

@@ -15,4 +15,16 @@ public class DamageRuleTests : GameTest
         Assert.Equal(0, target.currentShield.Value);
         Assert.Equal(hp - 2, target.currentHealth.Value);
     }
+
+    [Fact]
+    public void HpShareLeavesHoldersAloneWhenAnUnlinkedPlayerIsHurt()
+    {
+        StartMatch("葬天帝", "桃花");
+        BuffManager.Instance.ApplyBuff(2, BuffType.HPShare, 1, 0);
+
+        EffectUtils.ApplyDamageToTarget(NetworkPlayer.GetBySeatId(1), 3, true);
+
+        Assert.Equal(17, NetworkPlayer.GetBySeatId(1).currentHealth.Value);
+        Assert.Equal(20, NetworkPlayer.GetBySeatId(2).currentHealth.Value);
+    }
 }
