@@ -90,8 +90,11 @@ public static class EffectUtils
             {
                 target.shadowShield--;
                 effectiveDamage--;
-                // 影盾碎裂触发法术伤害（使用施术者ID）
+                // 影盾碎裂触发法术伤害（使用施术者ID），碎裂伤害不再消耗其余影盾
+                int restShards = target.shadowShield;
+                target.shadowShield = 0;
                 ApplyMagicDamage(target, 2, target.shadowShieldCasterSeatId);
+                target.shadowShield = restShards;
                 target.ShowSkillTip("影盾破碎！受到2点法术伤害");
             }
         }
@@ -321,7 +324,10 @@ public static class EffectUtils
         {
             target.shadowShield--;
             effectiveDamage--;
+            int restShards = target.shadowShield;   // 碎裂伤害不再消耗其余影盾
+            target.shadowShield = 0;
             ApplyMagicDamage(target, 2, target.shadowShieldCasterSeatId);
+            target.shadowShield = restShards;
             target.ShowSkillTip("影盾破碎！受到2点法术伤害");
         }
         // 同步影盾碎片到客户端

@@ -17,6 +17,19 @@ public class DamageRuleTests : GameTest
     }
 
     [Fact]
+    public void OnePointOfDamageBreaksOneShadowShieldShard()
+    {
+        StartMatch("葬天帝", "玉黄大帝");
+        NetworkPlayer target = NetworkPlayer.GetBySeatId(2);
+        target.GainShadowShield(3, 1);
+
+        EffectUtils.ApplyDamageToTarget(target, 1, false, 1);
+
+        Assert.Equal(2, target.shadowShield);
+        Assert.Equal(18, target.currentHealth.Value);   // the shard's 2 magic damage
+    }
+
+    [Fact]
     public void HpShareLeavesHoldersAloneWhenAnUnlinkedPlayerIsHurt()
     {
         StartMatch("葬天帝", "桃花");
