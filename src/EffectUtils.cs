@@ -232,9 +232,10 @@ public static class EffectUtils
         }
 
         // 灼烧中buff：每次受伤额外1点魔法伤害
+        int hpBeforeBurning = target.currentHealth.Value;
         TryApplyBurning(target, casterSeatId);
 
-        if (effectiveDamage > 0)
+        if (effectiveDamage > 0 || target.currentHealth.Value < hpBeforeBurning)
         {
             target.PlayHurtVoiceOnClient();
             if (target.currentHealth.Value <= 0)
@@ -459,9 +460,10 @@ public static class EffectUtils
         }
 
         // 灼烧中buff：每次受伤额外1点魔法伤害
+        int hpBeforeBurning = target.currentHealth.Value;
         TryApplyBurning(target, casterSeatId);
 
-        if (effectiveDamage > 0)
+        if (effectiveDamage > 0 || target.currentHealth.Value < hpBeforeBurning)
         {
             target.PlayHurtVoiceOnClient();
             if (target.currentHealth.Value <= 0)

@@ -17,6 +17,20 @@ public class DamageRuleTests : GameTest
     }
 
     [Fact]
+    public void ABurningTickAfterAFullyShieldedHitStillKills()
+    {
+        StartMatch("葬天帝", "黄止水");
+        NetworkPlayer target = NetworkPlayer.GetBySeatId(2);
+        Do("as 1 NetworkPlayer#2.TakeFatigueDamageServerRpc 19");
+        target.currentShield.Value = 2;
+        BuffManager.Instance.ApplyBuff(2, BuffType.Burning, 1, 2);
+
+        EffectUtils.ApplyDamageToTarget(target, 2, false, 1);
+
+        Assert.Equal(10, target.currentHealth.Value);   // died, and 黄止水 revived at 10
+    }
+
+    [Fact]
     public void OnePointOfDamageBreaksOneShadowShieldShard()
     {
         StartMatch("葬天帝", "玉黄大帝");
