@@ -214,6 +214,11 @@ public static class EffectUtils
                             {
                                 reflectTarget.currentHealth.Value -= reflectDmg;
                                 SyncHPShare(reflectTarget, -reflectDmg);
+                                if (reflectTarget.currentHealth.Value <= 0)
+                                {
+                                    reflectTarget.PlayDeathVoiceOnClient();
+                                    GameEvents.TriggerDeath(reflectTarget);
+                                }
                             }
                         }
                         SyncToCombatUnit(reflectTarget);
@@ -442,6 +447,11 @@ public static class EffectUtils
                             {
                                 reflectTarget.currentHealth.Value -= reflectDmg;
                                 SyncHPShare(reflectTarget, -reflectDmg);
+                                if (reflectTarget.currentHealth.Value <= 0)
+                                {
+                                    reflectTarget.PlayDeathVoiceOnClient();
+                                    GameEvents.TriggerDeath(reflectTarget);
+                                }
                             }
                         }
                         SyncToCombatUnit(reflectTarget);

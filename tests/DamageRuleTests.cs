@@ -17,6 +17,18 @@ public class DamageRuleTests : GameTest
     }
 
     [Fact]
+    public void AnAttackerKilledByThornsDies()
+    {
+        StartMatch("黄止水", "桃花");
+        Do("as 0 NetworkPlayer#1.TakeFatigueDamageServerRpc 19");
+        BuffManager.Instance.ApplyBuff(2, BuffType.Thorn, 1, 2);
+
+        EffectUtils.ApplyDamageToTarget(NetworkPlayer.GetBySeatId(2), 2, true, 1);
+
+        Assert.Equal(10, NetworkPlayer.GetBySeatId(1).currentHealth.Value);   // died, and 黄止水 revived at 10
+    }
+
+    [Fact]
     public void ABurningTickAfterAFullyShieldedHitStillKills()
     {
         StartMatch("葬天帝", "黄止水");
