@@ -179,7 +179,7 @@ public class ChantingBuff : BuffBase
         if (caster == null) return;
 
         NetworkPlayer target = value == -1 ? null : NetworkPlayer.GetBySeatId(value);
-        ExecuteEffect(caster, target);
+        if (value == -1 || target != null) ExecuteEffect(caster, target);
         RemoveChantedBuffs(caster);
         BuffManager.Instance?.RemoveBuff(caster.seatId, buffType);
     }
