@@ -160,7 +160,7 @@ public partial class BuffManager : NetworkBehaviour
         playerBuffs[seatB] = buffsA;
     }
     
-    public static bool IsNegativeBuff(BuffType type) => type == BuffType.Burn || type == BuffType.Burning || type == BuffType.Poison || type == BuffType.Stun || type == BuffType.Confusion || type == BuffType.HPShare || type == BuffType.Bottom || type == BuffType.Silence || type == BuffType.BoneBreak;
+    public static bool IsNegativeBuff(BuffType type) => type == BuffType.Burn || type == BuffType.Burning || type == BuffType.Poison || type == BuffType.Stun || type == BuffType.Weak || type == BuffType.Confusion || type == BuffType.HPShare || type == BuffType.Bottom || type == BuffType.Silence || type == BuffType.BoneBreak;
 
     public static bool IsPositiveBuff(BuffType type) => type == BuffType.Unstoppable || type == BuffType.Immunity || type == BuffType.Afterimage || type == BuffType.Block || type == BuffType.Sharp || type == BuffType.Splash || type == BuffType.Bloodthirsty || type == BuffType.Top || type == BuffType.Thorn || type == BuffType.Origami || type == BuffType.CostHalf || type == BuffType.Elixir;
 
@@ -184,7 +184,7 @@ public partial class BuffManager : NetworkBehaviour
     public void RemoveAllNegativeBuffs(int seatId)
     {
         if (!playerBuffs.ContainsKey(seatId)) return;
-        var toRemove = new[] { BuffType.Burn, BuffType.Burning, BuffType.Poison, BuffType.Stun, BuffType.Confusion, BuffType.HPShare, BuffType.Bottom, BuffType.Silence, BuffType.BoneBreak, BuffType.WuDingChanted, BuffType.YingHuangChanted, BuffType.RequiemChanted, BuffType.YanLv2Chanted, BuffType.YanLv3Chanted };
+        var toRemove = new[] { BuffType.Burn, BuffType.Burning, BuffType.Poison, BuffType.Stun, BuffType.Weak, BuffType.Confusion, BuffType.HPShare, BuffType.Bottom, BuffType.Silence, BuffType.BoneBreak, BuffType.WuDingChanted, BuffType.YingHuangChanted, BuffType.RequiemChanted, BuffType.YanLv2Chanted, BuffType.YanLv3Chanted };
         NetworkPlayer np = NetworkPlayer.GetBySeatId(seatId);
         foreach (var type in toRemove)
         {
