@@ -21,6 +21,13 @@ public class BoneBreakBuff : BuffBase
         Debug.Log($"[BoneBreakBuff] 从 {owner.seatId} 移除");
     }
 
+    // 未经 OnRemoved 被销毁（如随对局场景一起销毁）时也退订静态事件
+    void OnDestroy()
+    {
+        GameEvents.OnCardPlayed -= OnCardPlayed;
+        GameEvents.OnTurnStart -= OnTurnStart;
+    }
+
     public override void OnTurnStart(NetworkPlayer owner)
     {
         if (owner == buffOwner)
