@@ -90,8 +90,11 @@ public static class EffectUtils
             {
                 target.shadowShield--;
                 effectiveDamage--;
-                // 影盾碎裂触发法术伤害（使用施术者ID）
+                // 影盾碎裂触发法术伤害（使用施术者ID），碎裂伤害不再消耗其余影盾
+                int restShards = target.shadowShield;
+                target.shadowShield = 0;
                 ApplyMagicDamage(target, 2, target.shadowShieldCasterSeatId);
+                target.shadowShield = restShards;
                 target.ShowSkillTip("影盾破碎！受到2点法术伤害");
             }
         }
@@ -211,6 +214,11 @@ public static class EffectUtils
                             {
                                 reflectTarget.currentHealth.Value -= reflectDmg;
                                 SyncHPShare(reflectTarget, -reflectDmg);
+                                if (reflectTarget.currentHealth.Value <= 0)
+                                {
+                                    reflectTarget.PlayDeathVoiceOnClient();
+                                    GameEvents.TriggerDeath(reflectTarget);
+                                }
                             }
                         }
                         SyncToCombatUnit(reflectTarget);
@@ -229,9 +237,10 @@ public static class EffectUtils
         }
 
         // 灼烧中buff：每次受伤额外1点魔法伤害
+        int hpBeforeBurning = target.currentHealth.Value;
         TryApplyBurning(target, casterSeatId);
 
-        if (effectiveDamage > 0)
+        if (effectiveDamage > 0 || target.currentHealth.Value < hpBeforeBurning)
         {
             target.PlayHurtVoiceOnClient();
             if (target.currentHealth.Value <= 0)
@@ -321,7 +330,10 @@ public static class EffectUtils
         {
             target.shadowShield--;
             effectiveDamage--;
+            int restShards = target.shadowShield;   // 碎裂伤害不再消耗其余影盾
+            target.shadowShield = 0;
             ApplyMagicDamage(target, 2, target.shadowShieldCasterSeatId);
+            target.shadowShield = restShards;
             target.ShowSkillTip("影盾破碎！受到2点法术伤害");
         }
         // 同步影盾碎片到客户端
@@ -435,6 +447,11 @@ public static class EffectUtils
                             {
                                 reflectTarget.currentHealth.Value -= reflectDmg;
                                 SyncHPShare(reflectTarget, -reflectDmg);
+                                if (reflectTarget.currentHealth.Value <= 0)
+                                {
+                                    reflectTarget.PlayDeathVoiceOnClient();
+                                    GameEvents.TriggerDeath(reflectTarget);
+                                }
                             }
                         }
                         SyncToCombatUnit(reflectTarget);
@@ -453,9 +470,10 @@ public static class EffectUtils
         }
 
         // 灼烧中buff：每次受伤额外1点魔法伤害
+        int hpBeforeBurning = target.currentHealth.Value;
         TryApplyBurning(target, casterSeatId);
 
-        if (effectiveDamage > 0)
+        if (effectiveDamage > 0 || target.currentHealth.Value < hpBeforeBurning)
         {
             target.PlayHurtVoiceOnClient();
             if (target.currentHealth.Value <= 0)
@@ -620,6 +638,7 @@ public static class EffectUtils
     {
         if (changed == null || delta == 0) return;
         if (BuffManager.Instance == null) return;
+        if (!BuffManager.Instance.HasBuff(changed.seatId, BuffType.HPShare)) return;
 
         var allPlayers = NetworkPlayer.GetAllPlayers();
         if (allPlayers == null) return;
