@@ -1486,18 +1486,8 @@ public class NetworkPlayer : NetworkBehaviour
         if (!IsServer) return;
         if (cardIds.Length < 2) return;
 
-        // 检查游戏阶段
-        if (TurnManager.Instance != null)
-        {
-            TurnPhase currentPhase = TurnManager.Instance.currentPhase.Value;
-            int currentActiveSeat = TurnManager.Instance.activePlayerSeatId.Value;
-
-            if (currentPhase != TurnPhase.Play || currentActiveSeat != networkSeatId.Value)
-            {
-                Debug.LogWarning($"[NetworkPlayer] 非出牌阶段或非当前回合");
-                return;
-            }
-        }
+        // 检查游戏阶段：只在自己的出牌阶段
+        if (TurnManager.Instance != null && (TurnManager.Instance.currentPhase.Value != TurnPhase.Play || TurnManager.Instance.activePlayerSeatId.Value != networkSeatId.Value)) return;
 
         // 手中须持有要弃的2张牌，否则不弃牌、不回费、不摸牌
         var held = new System.Collections.Generic.List<int>();
@@ -1540,18 +1530,8 @@ public class NetworkPlayer : NetworkBehaviour
     public void TianGangDiscardServerRpc(int[] cardIds, int targetSeatId)
     {
         if (!IsServer) return;
-        // 检查游戏阶段
-        if (TurnManager.Instance != null)
-        {
-            TurnPhase currentPhase = TurnManager.Instance.currentPhase.Value;
-            int currentActiveSeat = TurnManager.Instance.activePlayerSeatId.Value;
-
-            if (currentPhase != TurnPhase.Play || currentActiveSeat != networkSeatId.Value)
-            {
-                Debug.LogWarning($"[NetworkPlayer] 非出牌阶段或非当前回合");
-                return;
-            }
-        }
+        // 检查游戏阶段：只在自己的出牌阶段
+        if (TurnManager.Instance != null && (TurnManager.Instance.currentPhase.Value != TurnPhase.Play || TurnManager.Instance.activePlayerSeatId.Value != networkSeatId.Value)) return;
         if (skillCooldowns[1] > 0) return; // 天罡（skill2）冷却中
 
         // 只计手中实际持有的牌
