@@ -655,8 +655,17 @@ public static class EffectUtils
                 }
                 else
                 {
+                    bool wasAlive = player.currentHealth.Value > 0;
                     player.currentHealth.Value += delta;
-                    if (player.currentHealth.Value <= 0) player.currentHealth.Value = 0;
+                    if (player.currentHealth.Value <= 0)
+                    {
+                        player.currentHealth.Value = 0;
+                        if (wasAlive)
+                        {
+                            player.PlayDeathVoiceOnClient();
+                            GameEvents.TriggerDeath(player);
+                        }
+                    }
                 }
                 // 注意：收到 HPShare 联动变化的 player 不触发 HP Share 重算，避免无限循环
                 SyncToCombatUnit(player);

@@ -66,4 +66,19 @@ public class DamageRuleTests : GameTest
         Assert.Equal(17, NetworkPlayer.GetBySeatId(1).currentHealth.Value);
         Assert.Equal(20, NetworkPlayer.GetBySeatId(2).currentHealth.Value);
     }
+
+    /// <summary>黄止水's passive revives him at 10 HP on his first death, so it shows whether the linked loss killed him.</summary>
+    [Fact]
+    public void HpShareLossToZeroIsADeath()
+    {
+        StartMatch("葬天帝", "黄止水");
+        BuffManager.Instance.ApplyBuff(1, BuffType.HPShare, 1, 0);
+        BuffManager.Instance.ApplyBuff(2, BuffType.HPShare, 1, 0);
+        NetworkPlayer.GetBySeatId(2).currentHealth.Value = 2;
+
+        EffectUtils.ApplyDamageToTarget(NetworkPlayer.GetBySeatId(1), 3, true);
+
+        Assert.Contains("2 复活！HP恢复至10", Log);
+        Assert.Equal(10, NetworkPlayer.GetBySeatId(2).currentHealth.Value);
+    }
 }
