@@ -1490,11 +1490,7 @@ public class NetworkPlayer : NetworkBehaviour
         if (TurnManager.Instance != null && (TurnManager.Instance.currentPhase.Value != TurnPhase.Play || TurnManager.Instance.activePlayerSeatId.Value != networkSeatId.Value)) return;
 
         // 手中须持有要弃的2张牌，否则不弃牌、不回费、不摸牌
-        var held = new System.Collections.Generic.List<int>();
-        for (int i = 0; i < handCards.Count; i++) held.Add(handCards[i].cardId);
-        int n = 0;
-        foreach (int cardId in cardIds) if (held.Remove(cardId)) n++;
-        if (n < 2) return;
+        if (CountHeldCards(cardIds) < 2) return;
 
         for (int i = 0; i < cardIds.Length; i++)
         {
@@ -1535,10 +1531,7 @@ public class NetworkPlayer : NetworkBehaviour
         if (skillCooldowns[1] > 0) return; // 天罡（skill2）冷却中
 
         // 只计手中实际持有的牌
-        var held = new System.Collections.Generic.List<int>();
-        for (int i = 0; i < handCards.Count; i++) held.Add(handCards[i].cardId);
-        int n = 0;
-        foreach (int cardId in cardIds) if (held.Remove(cardId)) n++;
+        int n = CountHeldCards(cardIds);
         if (n <= 0) return;
 
         // 法力检查（含临时 mana 支持）
@@ -1663,6 +1656,16 @@ public class NetworkPlayer : NetworkBehaviour
         skillCooldowns[idx] = cd;
         // 发 ClientRpc 同步冷却到客户端
         SyncSkillCooldownsClientRpc(skillCooldowns[0], skillCooldowns[1], skillCooldowns[2]);
+    }
+
+    /// <summary>cardIds 中手牌实际持有的张数（同 id 多张各计一次）</summary>
+    private int CountHeldCards(int[] cardIds)
+    {
+        var held = new System.Collections.Generic.List<int>();
+        for (int i = 0; i < handCards.Count; i++) held.Add(handCards[i].cardId);
+        int n = 0;
+        foreach (int cardId in cardIds) if (held.Remove(cardId)) n++;
+        return n;
     }
 
     public void SyncHandCountToCombatUnit()

@@ -310,22 +310,16 @@ public class RoomRpcHandler : NetworkBehaviour
     private void SyncRoomListToAll()
     {
         Debug.Log($"[RoomRpcHandler] SyncRoomListToAll: _rooms.Count={_rooms.Count}");
-        for (int o = 0; o == 0 || o < _rooms.Count; o += 4)
-        {
-            SyncRoomListClientRpc(
-                o, _rooms.Count,
-                GetRoomId(o), GetCreatorId(o), GetPlayers(o),
-                GetPid(o, 0), GetPid(o, 1), GetPid(o, 2), GetPid(o, 3),
-                GetRoomId(o + 1), GetCreatorId(o + 1), GetPlayers(o + 1),
-                GetPid(o + 1, 0), GetPid(o + 1, 1), GetPid(o + 1, 2), GetPid(o + 1, 3),
-                GetRoomId(o + 2), GetCreatorId(o + 2), GetPlayers(o + 2),
-                GetPid(o + 2, 0), GetPid(o + 2, 1), GetPid(o + 2, 2), GetPid(o + 2, 3),
-                GetRoomId(o + 3), GetCreatorId(o + 3), GetPlayers(o + 3),
-                GetPid(o + 3, 0), GetPid(o + 3, 1), GetPid(o + 3, 2), GetPid(o + 3, 3));
-        }
+        SyncRoomListInBatches(default);
     }
     
     private void SyncRoomListToClient(ulong clientId)
+    {
+        SyncRoomListInBatches(new ClientRpcParams { Send = new ClientRpcSendParams { TargetClientIds = new ulong[] { clientId } } });
+    }
+    
+    /// <summary>每批最多 4 个房间；没有房间时也发一批，让客户端清空列表</summary>
+    private void SyncRoomListInBatches(ClientRpcParams clientRpcParams)
     {
         for (int o = 0; o == 0 || o < _rooms.Count; o += 4)
         {
@@ -339,7 +333,7 @@ public class RoomRpcHandler : NetworkBehaviour
                 GetPid(o + 2, 0), GetPid(o + 2, 1), GetPid(o + 2, 2), GetPid(o + 2, 3),
                 GetRoomId(o + 3), GetCreatorId(o + 3), GetPlayers(o + 3),
                 GetPid(o + 3, 0), GetPid(o + 3, 1), GetPid(o + 3, 2), GetPid(o + 3, 3),
-                new ClientRpcParams { Send = new ClientRpcSendParams { TargetClientIds = new ulong[] { clientId } } });
+                clientRpcParams);
         }
     }
     
