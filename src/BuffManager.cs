@@ -51,10 +51,10 @@ public partial class BuffManager : NetworkBehaviour
         {
             existingBuff.value = value;
             existingBuff.remainingTurns = turns;
-            if (existingBuff is ChantingBuff chanting2)
+            if (existingBuff is ChantingBuff chanting)
             {
-                chanting2.chantType = chantType;
-                chanting2.cardAd = cardAd;
+                chanting.chantType = chantType;
+                chanting.cardAd = cardAd;
             }
             NotifyBuffAddedClientRpc(targetSeatId, type, value);
         }

@@ -91,63 +91,63 @@ public class ChantingBuff : BuffBase
         switch (chantType)
         {
             case 2:
-                var enemies3 = caster.GetAllEnemies();
-                int firstDamage3 = 0;
-                bool isFirst3 = true;
-                foreach (var enemy in enemies3)
+                var wuDingEnemies = caster.GetAllEnemies();
+                int wuDingFirstDamage = 0;
+                bool wuDingIsFirst = true;
+                foreach (var enemy in wuDingEnemies)
                 {
                     if (enemy.currentHealth.Value > 0)
                     {
                         int damage = Mathf.Max(0, cardAd + caster.currentAtk - enemy.currentDef);
                         EffectUtils.ApplyDamageToTarget(enemy, damage, false, caster.seatId);
-                        if (isFirst3)
+                        if (wuDingIsFirst)
                         {
-                            firstDamage3 = damage;
-                            isFirst3 = false;
+                            wuDingFirstDamage = damage;
+                            wuDingIsFirst = false;
                         }
                     }
                 }
-                caster.ShowSkillTip($"五丁开山！对所有敌人造成{firstDamage3}点物理伤害");
+                caster.ShowSkillTip($"五丁开山！对所有敌人造成{wuDingFirstDamage}点物理伤害");
                 break;
 
             case 3:
-                int damage4 = Mathf.Max(0, cardAd + caster.currentAtk - target.currentDef);
-                EffectUtils.ApplyDamageToTarget(target, damage4, false, caster.seatId);
-                caster.ShowSkillTip($"荧皇！造成{damage4}点物理伤害");
+                int yingHuangDamage = Mathf.Max(0, cardAd + caster.currentAtk - target.currentDef);
+                EffectUtils.ApplyDamageToTarget(target, yingHuangDamage, false, caster.seatId);
+                caster.ShowSkillTip($"荧皇！造成{yingHuangDamage}点物理伤害");
                 break;
 
             case 4:
-                var enemies5 = caster.GetAllEnemies();
-                int firstDamage5 = 0;
-                bool isFirst5 = true;
-                foreach (var enemy in enemies5)
+                var requiemEnemies = caster.GetAllEnemies();
+                int requiemFirstDamage = 0;
+                bool requiemIsFirst = true;
+                foreach (var enemy in requiemEnemies)
                 {
                     if (enemy.currentHealth.Value > 0)
                     {
                         int damage = Mathf.Max(0, 3 + caster.currentAp - enemy.currentMDef);
                         EffectUtils.ApplyMagicDamage(enemy, damage, caster.seatId);
-                        if (isFirst5)
+                        if (requiemIsFirst)
                         {
-                            firstDamage5 = damage;
-                            isFirst5 = false;
+                            requiemFirstDamage = damage;
+                            requiemIsFirst = false;
                         }
                     }
                 }
-                caster.ShowSkillTip($"安魂曲！对所有敌人造成{firstDamage5}点法术伤害");
+                caster.ShowSkillTip($"安魂曲！对所有敌人造成{requiemFirstDamage}点法术伤害");
                 break;
 
             case 5:
-                int damage6 = Mathf.Max(0, cardAd + caster.currentAtk - target.currentDef);
-                EffectUtils.ApplyDamageToTarget(target, damage6, false, caster.seatId);
+                int yanLvSecondDamage = Mathf.Max(0, cardAd + caster.currentAtk - target.currentDef);
+                EffectUtils.ApplyDamageToTarget(target, yanLvSecondDamage, false, caster.seatId);
                 BuffManager.Instance?.ApplyBuff(caster.seatId, BuffType.YanLv3Chanting, target.seatId, 1, 6, cardAd + 1);
                 BuffManager.Instance?.ApplyBuff(target.seatId, BuffType.YanLv3Chanted, 0, 1, 0, 0);
-                caster.ShowSkillTip($"闫闾扑地！二段伤害{damage6}");
+                caster.ShowSkillTip($"闫闾扑地！二段伤害{yanLvSecondDamage}");
                 break;
 
             case 6:
-                int damage7 = Mathf.Max(0, cardAd + caster.currentAtk - target.currentDef);
-                EffectUtils.ApplyDamageToTarget(target, damage7, false, caster.seatId);
-                caster.ShowSkillTip($"闫闾扑地！三段伤害{damage7}");
+                int yanLvThirdDamage = Mathf.Max(0, cardAd + caster.currentAtk - target.currentDef);
+                EffectUtils.ApplyDamageToTarget(target, yanLvThirdDamage, false, caster.seatId);
+                caster.ShowSkillTip($"闫闾扑地！三段伤害{yanLvThirdDamage}");
                 break;
         }
     }

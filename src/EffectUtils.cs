@@ -41,8 +41,7 @@ public static class EffectUtils
             NetworkPlayer confusedCaster = NetworkPlayer.GetBySeatId(casterSeatId);
             if (confusedCaster != null && confusedCaster.pendingConfusion)
             {
-                float random = UnityEngine.Random.value;
-                if (random < 0.5f)
+                if (UnityEngine.Random.value < 0.5f)
                 {
                     confusedCaster.ShowSkillTip("混乱！伤害无效");
                     return;
@@ -206,9 +205,9 @@ public static class EffectUtils
                         {
                             if (reflectTarget.currentShield.Value > 0)
                             {
-                                int ra = Mathf.Min(reflectDmg, reflectTarget.currentShield.Value);
-                                reflectTarget.currentShield.Value -= ra;
-                                reflectDmg -= ra;
+                                int reflectAbsorbed = Mathf.Min(reflectDmg, reflectTarget.currentShield.Value);
+                                reflectTarget.currentShield.Value -= reflectAbsorbed;
+                                reflectDmg -= reflectAbsorbed;
                             }
                             if (reflectDmg > 0)
                             {
@@ -267,8 +266,8 @@ public static class EffectUtils
         // 施法者正在使用第19号卡且目标是铁血战士时，改按真实伤害处理
         if (casterSeatId > 0)
         {
-            NetworkPlayer chk = NetworkPlayer.GetBySeatId(casterSeatId);
-            if (chk != null && chk.currentCardContext.active && chk.currentCardContext.cardId == 19 &&
+            NetworkPlayer skillUser = NetworkPlayer.GetBySeatId(casterSeatId);
+            if (skillUser != null && skillUser.currentCardContext.active && skillUser.currentCardContext.cardId == 19 &&
                 target.characterData != null && target.characterData.characterName == "铁血战士")
             {
                 ApplyDamageToTarget(target, damage, true, casterSeatId);
@@ -282,8 +281,7 @@ public static class EffectUtils
             NetworkPlayer confusedCaster = NetworkPlayer.GetBySeatId(casterSeatId);
             if (confusedCaster != null && confusedCaster.pendingConfusion)
             {
-                float random = UnityEngine.Random.value;
-                if (random < 0.5f)
+                if (UnityEngine.Random.value < 0.5f)
                 {
                     confusedCaster.ShowSkillTip("混乱！伤害无效");
                     return;
@@ -439,9 +437,9 @@ public static class EffectUtils
                         {
                             if (reflectTarget.currentShield.Value > 0)
                             {
-                                int ra = Mathf.Min(reflectDmg, reflectTarget.currentShield.Value);
-                                reflectTarget.currentShield.Value -= ra;
-                                reflectDmg -= ra;
+                                int reflectAbsorbed = Mathf.Min(reflectDmg, reflectTarget.currentShield.Value);
+                                reflectTarget.currentShield.Value -= reflectAbsorbed;
+                                reflectDmg -= reflectAbsorbed;
                             }
                             if (reflectDmg > 0)
                             {

@@ -16,9 +16,9 @@ public class HuiFuShuShiChongLaiRenShengEffect : ICardEffect
         }
 
         // 交换 casterSeat 和 targetSeat 的阵营
-        int tmp = caster.teamId.Value;
+        int casterTeamId = caster.teamId.Value;
         caster.teamId.Value = target.teamId.Value;
-        target.teamId.Value = tmp;
+        target.teamId.Value = casterTeamId;
         caster.ShowSkillTip($"回复术士的重来人生！加入{target.RoleName}的阵营");
     }
 }

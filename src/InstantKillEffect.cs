@@ -22,24 +22,24 @@ public class InstantKillEffect : ICardEffect, IValidatableTarget
         }
 
         // 1. 目标HP直接归零
-        int wouldBeDead = target.currentHealth.Value;
+        int targetHpBeforeKill = target.currentHealth.Value;
         target.currentHealth.Value = 0;
 
         // 记录秒杀秘技造成的伤害（用于伤害统计）
-        CombatRecord.RecordDamage(caster.seatId, wouldBeDead, DamageType.Real);
+        CombatRecord.RecordDamage(caster.seatId, targetHpBeforeKill, DamageType.Real);
         EffectUtils.SyncToCombatUnit(target);
 
         // 2. 施法者自伤（目标倒下前的HP值，真实伤害）
-        caster.currentHealth.Value -= wouldBeDead;
+        caster.currentHealth.Value -= targetHpBeforeKill;
         if (caster.currentHealth.Value < 0) caster.currentHealth.Value = 0;
 
         // 记录自伤真实伤害
-        CombatRecord.RecordDamageTaken(caster.seatId, wouldBeDead);
+        CombatRecord.RecordDamageTaken(caster.seatId, targetHpBeforeKill);
         // 注：HPShare 可能也会扩散此伤害
-        EffectUtils.SyncHPShare(caster, -wouldBeDead);
+        EffectUtils.SyncHPShare(caster, -targetHpBeforeKill);
         
         EffectUtils.SyncToCombatUnit(caster);
 
-        caster.ShowSkillTip($"来头的秒杀秘技！消灭目标，自身受到{wouldBeDead}点真实伤害");
+        caster.ShowSkillTip($"来头的秒杀秘技！消灭目标，自身受到{targetHpBeforeKill}点真实伤害");
     }
 }

@@ -260,13 +260,13 @@ public class SkillManager : MonoBehaviour
         }
 
         // 四人座位映射
-        int ra_leftSeat = ((localSeatId + 1) % 4) + 1;
-        int ra_rightSeat = ((localSeatId % 4)) + 1;
-        int ra_oppositeSeat = ((localSeatId + 2) % 4) + 1;
+        int oppositeSeat = ((localSeatId + 1) % 4) + 1;
+        int rightSeat = ((localSeatId % 4)) + 1;
+        int leftSeat = ((localSeatId + 2) % 4) + 1;
 
-        if (seatId == ra_leftSeat) return OtherPlayerPanelController.GetByPosition(0);
-        if (seatId == ra_rightSeat) return OtherPlayerPanelController.GetByPosition(1);
-        if (seatId == ra_oppositeSeat) return OtherPlayerPanelController.GetByPosition(2);
+        if (seatId == oppositeSeat) return OtherPlayerPanelController.GetByPosition(0);
+        if (seatId == rightSeat) return OtherPlayerPanelController.GetByPosition(1);
+        if (seatId == leftSeat) return OtherPlayerPanelController.GetByPosition(2);
 
         return null;
     }

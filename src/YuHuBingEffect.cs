@@ -4,7 +4,7 @@ public class YuHuBingEffect : ICardEffect
     {
         // 全体敌人造成伤害
         var enemies = caster.GetAllEnemies();
-        int dmg1 = 0;
+        int firstDamage = 0;
         bool first = true;
         foreach (var enemy in enemies)
         {
@@ -12,7 +12,7 @@ public class YuHuBingEffect : ICardEffect
             {
                 int damage = UnityEngine.Mathf.Max(0, card.ap + caster.currentAp - enemy.currentMDef);
                 EffectUtils.ApplyMagicDamage(enemy, damage, caster.seatId);
-                if (first) { dmg1 = damage; first = false; }
+                if (first) { firstDamage = damage; first = false; }
             }
         }
 
@@ -23,6 +23,6 @@ public class YuHuBingEffect : ICardEffect
         EffectUtils.RecordHealing(caster.seatId, heal);
         EffectUtils.SyncHPShare(caster, heal);
 
-        caster.ShowSkillTip($"玉壶冰！对全体造成{dmg1}点法术伤害，回复{heal}点HP");
+        caster.ShowSkillTip($"玉壶冰！对全体造成{firstDamage}点法术伤害，回复{heal}点HP");
     }
 }
