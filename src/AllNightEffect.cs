@@ -3,8 +3,7 @@ public class AllNightEffect : ISkillEffect
     public void Execute(NetworkPlayer caster, NetworkPlayer target, SkillData skill)
     {
         // 恢复蓝量（含下回合蓝量加成）
-        int mana = caster.maxMana.Value + caster.nextTurnManaBonus;
-        caster.currentMana.Value = mana;
+        caster.currentMana.Value = caster.maxMana.Value + caster.nextTurnManaBonus;
 
         // 防御力-1
         caster.baseDef--;

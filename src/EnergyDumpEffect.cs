@@ -9,8 +9,7 @@ public class EnergyDumpEffect : ICardEffect
     public void Execute(NetworkPlayer caster, NetworkPlayer target, NetworkCardData card)
     {
         int manaToRestore = 2 + card.ap;
-        int newMana = Mathf.Min(caster.currentMana.Value + manaToRestore, caster.maxMana.Value);
-        caster.currentMana.Value = newMana;
+        caster.currentMana.Value = Mathf.Min(caster.currentMana.Value + manaToRestore, caster.maxMana.Value);
         caster.ShowSkillTip($"能量倾泻！回复{manaToRestore}点能量");
     }
 }

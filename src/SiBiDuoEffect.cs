@@ -43,10 +43,9 @@ public class SiBiDuoEffect : ICardEffect, IValidatableTarget, IPlayValidation
                         // 检查该 Buff 的 value 是否指向本目标（或 -1 表示不验证）
                         if (chantingBuff.value != targetSeatId && chantingBuff.value != -1) continue;
 
-                        var actualCaster = player;
-                        if (actualCaster == null) continue;
+                        if (player == null) continue;
 
-                        chantingBuff.ExecuteImmediately(actualCaster);
+                        chantingBuff.ExecuteImmediately(player);
                         totalResolved++;
                         resolvedAny = true;
                         break;

@@ -31,6 +31,6 @@ public class ThunderTribulationEffect : ICardEffect
             }
         }
 
-        caster.ShowSkillTip($"{formula}");
+        caster.ShowSkillTip(formula);
     }
 }
