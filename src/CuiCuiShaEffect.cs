@@ -1,5 +1,5 @@
 /// <summary>
-/// #44 嚓！嚓！嚓！
+/// #44 鲨！鲨！鲨！
 /// 本回合攻击力+1
 /// </summary>
 public class CuiCuiShaEffect : ICardEffect

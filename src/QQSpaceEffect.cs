@@ -16,7 +16,7 @@ public class QQSpaceEffect : ISkillEffect
         }
         else
         {
-            // 未展开领域：弃2张不回费
+            // 未展开领域：弃2张，回1点法力并摸1张
             caster.EnterQQSpaceDiscardModeClientRpc();
             caster.SetSkillCooldownByName(skill.skillName, skill.cooldown);
             caster.ShowSkillTip("未展开领域：选择2张手牌弃掉");

@@ -20,7 +20,7 @@ public class ShenTouGuiLianEffect : ICardEffect
             BuffType.Block,
             1,        // stackCount
             0,        // duration
-            0,        // casterSeatId
+            0,        // chantType
             0
         );
 
@@ -30,7 +30,7 @@ public class ShenTouGuiLianEffect : ICardEffect
             BuffType.Afterimage,
             1,        // stackCount
             1,        // duration（1回合）
-            0,        // casterSeatId
+            0,        // chantType
             0
         );
 

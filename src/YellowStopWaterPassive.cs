@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// 黄海停水被动：死亡时复活，HP恢复至10，永久虚弱（受伤翻倍）
+/// 黄止水被动：死亡时复活，HP恢复至10，永久虚弱（受伤翻倍）
 /// </summary>
 public class YellowStopWaterPassive : PassiveSkill
 {
