@@ -67,7 +67,7 @@ public class NetworkPlayer : NetworkBehaviour
     {
         // handSizeCap 必须在 OnNetworkSpawn 初始化（不能在字段初始化器中设置，
         // 字段初始化器会覆盖 NetworkSpawnManager 已经同步的值）
-        handSizeCap = 5;
+        handSizeCap = TurnPhaseSettings.MAX_HAND_SIZE;
         Debug.Log($"[NetworkPlayer] OnNetworkSpawn: seatId={networkSeatId.Value}, handSizeCap={handSizeCap}");
 
         // 本地玩家设置为静态实例
@@ -177,8 +177,6 @@ public class NetworkPlayer : NetworkBehaviour
         baseAp = data.baseAp;
         baseMDef = data.baseMDef;
 
-        // OnAttackLanded 委托已迁移到 EffectUtils（在 DealDamage 直接调用）
-        // 护盾溢出回血委托已迁移到 EffectUtils.GainShield（在护盾溢出时直接调用）
         // 被动初始化效果（武榜第一等）
         ApplyPassiveInitEffects(data);
 
@@ -191,12 +189,10 @@ public class NetworkPlayer : NetworkBehaviour
 
     }
 
-    // OnAttackLanded 已迁移到 EffectUtils.OnAttackLanded()（在 DealDamage 直接调用）
     public void OnAttackLanded()
     {
     }
 
-    // CheckOverflowToShield 已迁移到 EffectUtils.GainShield()（在护盾溢出时直接调用）
     public void CheckOverflowToShield()
     {
     }
@@ -214,7 +210,7 @@ public class NetworkPlayer : NetworkBehaviour
 
     public CharacterSkillManager SkillManager;
     public CharacterData characterData;
-    public int handSizeCap = 5;
+    public int handSizeCap = TurnPhaseSettings.MAX_HAND_SIZE;
     [HideInInspector] 
     public CardContext currentCardContext;
     public struct CardContext
@@ -382,7 +378,7 @@ public class NetworkPlayer : NetworkBehaviour
         // 重置属性后广播攻防属性给所有客户端
         SyncCombatStatsToAll();
 
-        // 技能冷却减 1（步骤5）
+        // 技能冷却减 1
         for (int s = 0; s < skillCooldowns.Length; s++)
         {
             if (skillCooldowns[s] > 0) skillCooldowns[s]--;
@@ -532,14 +528,14 @@ public class NetworkPlayer : NetworkBehaviour
             actualCost = 1;
         }
 
-        // 降半speed花费（已有机制）：出牌公告时才消耗 buff，被拒绝的牌不消耗
+        // 降半speed花费：出牌公告时才消耗 buff，被拒绝的牌不消耗
         bool costHalved = BuffManager.Instance != null && BuffManager.Instance.HasBuff(networkSeatId.Value, BuffType.CostHalf) && actualCost <= 10;
         if (costHalved)
         {
             actualCost = (actualCost + 1) / 2;
         }
 
-        // 法力状态处理（步骤 6.1）
+        // 法力状态处理
         // 雷狱：雷劫费用 -1（先减费用，再支付）
         if (thunderPrisonActive && cardData.cardId == 6) // 雷劫
         {
@@ -682,23 +678,23 @@ public class NetworkPlayer : NetworkBehaviour
         }
 
         // 查找两张相同卡牌
-        int cardA = -1, cardB = -1;
+        int firstCardIndex = -1, secondCardIndex = -1;
         for (int i = 0; i < handCards.Count; i++)
         {
             if (handCards[i].cardId == cardId)
             {
-                if (cardA < 0) cardA = i;
-                else { cardB = i; break; }
+                if (firstCardIndex < 0) firstCardIndex = i;
+                else { secondCardIndex = i; break; }
             }
         }
 
-        if (cardA < 0 || cardB < 0)
+        if (firstCardIndex < 0 || secondCardIndex < 0)
         {
             Debug.LogWarning($"[NetworkPlayer] 手牌中不足两张 cardId={cardId}");
             return;
         }
 
-        NetworkCardData cardData = handCards[cardA];
+        NetworkCardData cardData = handCards[firstCardIndex];
 
         // 计算费用：每张按 cost(领域时=1) 计算，合计 *2
         int singleCost = cardData.cost;
@@ -732,8 +728,8 @@ public class NetworkPlayer : NetworkBehaviour
             currentMana.Value = 0;
         }
 
-        handCards.RemoveAt(cardB);
-        handCards.RemoveAt(cardA);
+        handCards.RemoveAt(secondCardIndex);
+        handCards.RemoveAt(firstCardIndex);
         SyncHandCountToCombatUnit();  // 移除手牌后同步数量到 CombatUnit
 
         SyncDiscardPileClientRpc(cardId);
@@ -916,7 +912,7 @@ public class NetworkPlayer : NetworkBehaviour
             target = GetTarget(cardData.targetType);
         }
 
-        if (nextDamageBonus > 0 && cardData.cardType == 0)
+        if (nextDamageBonus > 0 && cardData.cardType == CardType.Attack)
         {
             cardData.ad += nextDamageBonus;
             nextDamageBonus = 0;
@@ -1006,7 +1002,7 @@ public class NetworkPlayer : NetworkBehaviour
         // 修改对方的 HP 变量
         opponent.currentHealth.Value -= amount;
 
-        // 死亡检测：transform中梦死亡（血量血胞为0时触发《死亡条件》）
+        // 死亡检测：血量为0时触发死亡
         if (opponent.currentHealth.Value <= 0)
         {
             opponent.currentHealth.Value = 0;
@@ -1191,7 +1187,7 @@ public class NetworkPlayer : NetworkBehaviour
         if (!IsServer) return;
         // 使用 NetworkVariable 同步 HP，绕过 PropertyModifier 问题
         currentHealth.Value -= amount;
-        // 死亡检测：transform中梦死亡（血量血胞为0时触发《死亡条件》）
+        // 死亡检测：血量为0时触发死亡
         if (currentHealth.Value <= 0)
         {
             currentHealth.Value = 0;
@@ -1329,7 +1325,7 @@ public class NetworkPlayer : NetworkBehaviour
         if (skill.hpCost > 0)
         {
             currentHealth.Value -= skill.hpCost;
-            // 死亡检测：transform中梦死亡（血量血胞为0时触发《死亡条件》）
+            // 死亡检测：血量为0时触发死亡
             if (currentHealth.Value <= 0)
             {
                 currentHealth.Value = 0;
@@ -1747,7 +1743,6 @@ public class NetworkPlayer : NetworkBehaviour
     public void PlaySkillAudioOnClient(int skillIndex)
     {
         if (!IsServer || characterData == null) return;
-        SkillData skill = GetSkillByIndex(skillIndex);
         PlaySkillAudioClientRpc(skillIndex);
     }
 
