@@ -88,7 +88,7 @@ public class HeroSelectionManager : NetworkBehaviour
     }
 
     // ============================================================
-    // 1️⃣ 开始选择
+    // 开始选择
     // ============================================================
     public override void OnNetworkSpawn()
     {
@@ -206,7 +206,7 @@ public class HeroSelectionManager : NetworkBehaviour
     }
 
     // ============================================================
-    // 2️⃣ 点击英雄 → 高亮 + 启用确认按钮 (UI 交互)
+    // 点击英雄 → 高亮 + 启用确认按钮 (UI 交互)
     // ============================================================
     /// <summary>
     /// 处理英雄点击事件
@@ -271,7 +271,7 @@ public class HeroSelectionManager : NetworkBehaviour
     }
 
     // ============================================================
-    // 3️⃣ 显示选择面板
+    // 显示选择面板
     // ============================================================
     private void ShowSelectionUI()
     {
@@ -381,7 +381,7 @@ public class HeroSelectionManager : NetworkBehaviour
     }
 
     // ============================================================
-    // 4️⃣ RPC: 确认英雄选择
+    // RPC: 确认英雄选择
     // ============================================================
     [ServerRpc(RequireOwnership = false)]
     private void ConfirmSelectionServerRpc(string heroName, ServerRpcParams rpcParams = default)
@@ -424,7 +424,7 @@ public class HeroSelectionManager : NetworkBehaviour
     }
 
     // ============================================================
-    // 5️⃣ 检查所有玩家是否完成选择
+    // 检查所有玩家是否完成选择
     // ============================================================
     private void CheckAllPlayersSelected()
     {
@@ -444,7 +444,7 @@ public class HeroSelectionManager : NetworkBehaviour
     }
 
     // ============================================================
-    // 6️⃣ 通知所有玩家选择完成
+    // 通知所有玩家选择完成
     // ============================================================
     private void NotifyAllPlayersSelected()
     {
@@ -461,13 +461,13 @@ public class HeroSelectionManager : NetworkBehaviour
         }
 
         // 本地客户端发送英雄信息（延迟3帧，让NetworkBehaviour和服务器对象完全就绪）
-        StartCoroutine(SendHeroInfoNextFrame());
+        StartCoroutine(SendHeroInfoDelayed());
     }
     /// <summary>
     /// Runs on the server after spawning. Three frames pass before the seat and hero list is sent,
     /// so the newly spawned objects can register.
     /// </summary>
-    private IEnumerator SendHeroInfoNextFrame()
+    private IEnumerator SendHeroInfoDelayed()
     {
         // yield 3次，让 NetworkObject 在客户端完成注册
         yield return null;
@@ -992,7 +992,7 @@ public class HeroSelectionManager : NetworkBehaviour
     }
 
     // ============================================================
-    // 7️⃣ 超时随机指定
+    // 超时随机指定
     // ============================================================
     [ServerRpc(RequireOwnership = false)]
     public void RequestRandomHeroServerRpc(ServerRpcParams rpcParams = default)
@@ -1025,7 +1025,7 @@ public class HeroSelectionManager : NetworkBehaviour
     }
 
     // ============================================================
-    // 8️⃣ 倒计时系统
+    // 倒计时系统
     // ============================================================
     private IEnumerator SelectionTimer()
     {
