@@ -6,7 +6,7 @@ using Unity.Netcode;
 public class CombatUnit : MonoBehaviour
 {
     // ====================================================
-    // 第一部分：静态管理系统 (单例基础设施)
+    // 静态管理系统 (单例基础设施)
     // ====================================================
 
     private static Dictionary<int, CombatUnit> unitsBySeatId = new Dictionary<int, CombatUnit>();
@@ -18,13 +18,13 @@ public class CombatUnit : MonoBehaviour
         return null;
     }
 
-    // 新增：获取所有角色
+    // 获取所有角色
     public static Dictionary<int, CombatUnit> GetAllUnits()
     {
         return unitsBySeatId;
     }
 
-    // 新增：交换两个座位的角色
+    // 交换两个座位的角色
     public static void SwapSeatIds(int seatA, int seatB)
     {
         CombatUnit unitA = unitsBySeatId.ContainsKey(seatA) ? unitsBySeatId[seatA] : null;
@@ -93,13 +93,13 @@ public class CombatUnit : MonoBehaviour
         else if (playerCount == 4)
         {
             // 4人模式：循环分配给其他3个面板
-            int seat1 = (seatId + 1) % 4 + 1;
-            int seat2 = (seatId + 0) % 4 + 1;
-            int seat3 = (seatId + 2) % 4 + 1;
+            int oppositeSeat = (seatId + 1) % 4 + 1;
+            int rightSeat = (seatId + 0) % 4 + 1;
+            int leftSeat = (seatId + 2) % 4 + 1;
 
-            BindPanelToSeat(0, seat1, allUnits);
-            BindPanelToSeat(1, seat2, allUnits);
-            BindPanelToSeat(2, seat3, allUnits);
+            BindPanelToSeat(0, oppositeSeat, allUnits);
+            BindPanelToSeat(1, rightSeat, allUnits);
+            BindPanelToSeat(2, leftSeat, allUnits);
         }
     }
 
@@ -343,7 +343,7 @@ public class CombatUnit : MonoBehaviour
         // 初始化每一个技能的冷却计数器
         currentCooldowns = new int[3];
 
-        // 新增：如果绑定了其他玩家面板，执行绑定
+        // 如果绑定了其他玩家面板，执行绑定
         if (otherPlayerPanel != null)
         {
             otherPlayerPanel.BindCombatUnit(this);
@@ -534,27 +534,26 @@ public class CombatUnit : MonoBehaviour
         if (buffObj != null)
         {
             // 3. 获取数据并刷新图标
-            BuffData data = BuffDataBase.Instance.GetBuffData(type);
+            BuffData buffData = BuffDataBase.Instance.GetBuffData(type);
             Image img = buffObj.GetComponent<Image>();
 
             if (img != null)
             {
                 // 设置图片
-                if (data.icon != null) img.sprite = data.icon;
+                if (buffData.icon != null) img.sprite = buffData.icon;
 
                 // 强制开启射线检测 (Raycast Target)，否则无法悬停
                 img.raycastTarget = true;
 
                 // 设置颜色分类
-                Color buffColor = GetBuffColor(type);
-                img.color = buffColor;
+                img.color = GetBuffColor(type);
             }
 
             // 4. 查找名字组件 (如果预制体里有 Text)
             Text nameText = buffObj.GetComponentInChildren<Text>();
             if (nameText != null)
             {
-                nameText.text = data.buffName;
+                nameText.text = buffData.buffName;
             }
 
             // 5. 初始化 Hover 组件

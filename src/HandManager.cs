@@ -260,7 +260,6 @@ public partial class HandManager : MonoBehaviour
                     mySeatId = HeroSelectionManager.Instance.GetPlayerSeatId(NetworkManager.Singleton.LocalClientId);
                 }
                 bool isMyTurn = (turnSeatId == mySeatId);
-                bool isCounterMode = this.isCounterMode;
                 
                 if (currentPhase == TurnPhase.OutOfTurnPlay && !isCounterMode)
                     return;
@@ -439,8 +438,7 @@ public partial class HandManager : MonoBehaviour
                 return;
             }
             var cardIds = new List<int>(multiSelectedCardIds);
-            int targetSeatId = selectedCardTargetSeatId;
-            if (multiSelectDiscardCallback != null && multiSelectDiscardCallback(cardIds, targetSeatId))
+            if (multiSelectDiscardCallback != null && multiSelectDiscardCallback(cardIds, selectedCardTargetSeatId))
             {
                 var cardsCopy = new List<GameObject>(selectedCards);
                 selectedCards.Clear();
@@ -539,8 +537,8 @@ public partial class HandManager : MonoBehaviour
             }
 
             int cardId = cardDisplay.cardData.cardID;
-            Vector3 cardStartPos2 = selectedCards[0].transform.position;
-            PlayDiscardAnimation(cardId, cardStartPos2);
+            Vector3 cardStartPos = selectedCards[0].transform.position;
+            PlayDiscardAnimation(cardId, cardStartPos);
 
             var cardToDestroy = selectedCards[0];
             selectedCards.Clear();
@@ -562,10 +560,10 @@ public partial class HandManager : MonoBehaviour
             if (firstCardDisplay == null) firstCardDisplay = selectedCards[0].GetComponentInChildren<CardDisplay>();
             if (firstCardDisplay == null || firstCardDisplay.cardData == null) return;
 
-            int realCostTotal = me.domainActive.Value ? 1 : firstCardDisplay.cardData.cost;
-            if (BuffManager.Instance != null && BuffManager.Instance.HasBuff(me.networkSeatId.Value, BuffType.CostHalf) && realCostTotal <= 10)
-                realCostTotal = (realCostTotal + 1) / 2;
-            int doubleCost = realCostTotal * 2;
+            int realCost = me.domainActive.Value ? 1 : firstCardDisplay.cardData.cost;
+            if (BuffManager.Instance != null && BuffManager.Instance.HasBuff(me.networkSeatId.Value, BuffType.CostHalf) && realCost <= 10)
+                realCost = (realCost + 1) / 2;
+            int doubleCost = realCost * 2;
             if (me.currentMana.Value + me.temporaryMana.Value < doubleCost)
             {
                 PlayerTurnPanelController.Instance?.ShowTip("法力值不足！");
@@ -788,13 +786,13 @@ public partial class HandManager : MonoBehaviour
             return OtherPlayerPanelController.GetByPosition(0);
         }
 
-        int left = (mySeatId + 1) % 4 + 1;
-        int right = (mySeatId % 4) + 1;
-        int across = ((mySeatId + 2) % 4) + 1;
+        int oppositeSeat = (mySeatId + 1) % 4 + 1;
+        int rightSeat = (mySeatId % 4) + 1;
+        int leftSeat = ((mySeatId + 2) % 4) + 1;
 
-        if (seatId == left) return OtherPlayerPanelController.GetByPosition(0);
-        if (seatId == right) return OtherPlayerPanelController.GetByPosition(1);
-        if (seatId == across) return OtherPlayerPanelController.GetByPosition(2);
+        if (seatId == oppositeSeat) return OtherPlayerPanelController.GetByPosition(0);
+        if (seatId == rightSeat) return OtherPlayerPanelController.GetByPosition(1);
+        if (seatId == leftSeat) return OtherPlayerPanelController.GetByPosition(2);
 
         return null;
     }
