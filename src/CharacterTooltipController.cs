@@ -87,7 +87,6 @@ public class CharacterTooltipController : MonoBehaviour
 
     }
 
-    // 抽取出来的刷新方法
     private void RefreshPanelData(CharacterData data)
     {
         _currentData = data;

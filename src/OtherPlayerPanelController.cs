@@ -303,8 +303,7 @@ public class OtherPlayerPanelController : MonoBehaviour, IPointerClickHandler
         if (handCountText != null)
         {
             // Hand card count
-            int handChildCount = handGrid != null ? handGrid.childCount : 0;
-            handCountText.text = handChildCount.ToString();
+            handCountText.text = (handGrid != null ? handGrid.childCount : 0).ToString();
         }
     }
 

@@ -4,7 +4,7 @@ using UnityEngine.UI;
 
 public class SkillSlot : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler
 {
-    [Header("UI ���")]
+    [Header("UI 组件")]
     public Image skillIcon;
     public Text skillName;
 

@@ -255,7 +255,7 @@ private void Awake()
         // 减去 Padding (左右边距)
         float padding = layout.padding.left + layout.padding.right;
         
-        // 减去 Spacing 总和 (这是导致之前格子变小的原因所在，现在我们必须算进去)
+        // 减去 Spacing 总和
         // 间距总数 = 数量 - 1
         float totalSpacing = spacing * Mathf.Max(0, maxCount - 1);
         
