@@ -424,7 +424,7 @@ private List<ulong> counterQueue = new List<ulong>();
     {
         if (IsPlayerTimedOut(clientId)) yield break;
         currentPhase.Value = TurnPhase.Prepare;
-        phaseTimeRemaining.Value = 1f;
+        phaseTimeRemaining.Value = TurnPhaseSettings.PREPARE_DURATION;
         int seatId = seatIndex + 1;
         // The first turn counts as 1, so StartTurn receives false only on a player's first turn.
         if (!playerTurnCounts.ContainsKey(seatId))
@@ -446,7 +446,7 @@ private List<ulong> counterQueue = new List<ulong>();
         }
         
         // 广播阶段开始（发给回合玩家 + 其他玩家）
-        BroadcastPhaseStartClientRpc(clientId, TurnPhase.Prepare, 1f, playerTurnCounts[seatId]);
+        BroadcastPhaseStartClientRpc(clientId, TurnPhase.Prepare, TurnPhaseSettings.PREPARE_DURATION, playerTurnCounts[seatId]);
         
         // Two cards are drawn 0.3 seconds apart before the 1-second countdown starts, so the
         // prepare phase lasts about 1.6 seconds.
@@ -466,14 +466,14 @@ private List<ulong> counterQueue = new List<ulong>();
     {
         if (IsPlayerTimedOut(clientId)) yield break;
         currentPhase.Value = TurnPhase.Play;
-        phaseTimeRemaining.Value = 30f;
+        phaseTimeRemaining.Value = TurnPhaseSettings.PLAY_DURATION;
 
         int seatId = GetSeatIdByClientId(clientId);
         BuffManager.Instance?.TryExecuteBuffs(seatId);
 
-        BroadcastPhaseStartClientRpc(clientId, TurnPhase.Play, 30f, playerTurnCount);
+        BroadcastPhaseStartClientRpc(clientId, TurnPhase.Play, TurnPhaseSettings.PLAY_DURATION, playerTurnCount);
         
-        yield return StartCoroutine(WaitForPlayPhaseEndOrCardPlayed(clientId));
+        yield return StartCoroutine(WaitForPlayPhaseEnd(clientId));
     }
 
     /// <summary>
@@ -492,10 +492,10 @@ private List<ulong> counterQueue = new List<ulong>();
         
         // 设置弃牌阶段
         currentPhase.Value = TurnPhase.Discard;
-        phaseTimeRemaining.Value = 30f;
+        phaseTimeRemaining.Value = TurnPhaseSettings.DISCARD_DURATION;
         
         // 广播阶段开始（发给回合玩家 + 其他玩家）
-        BroadcastPhaseStartClientRpc(clientId, TurnPhase.Discard, 30f, playerTurnCount);
+        BroadcastPhaseStartClientRpc(clientId, TurnPhase.Discard, TurnPhaseSettings.DISCARD_DURATION, playerTurnCount);
         
         // 等待弃牌完成
         yield return StartCoroutine(WaitForDiscardComplete(clientId));
@@ -509,16 +509,15 @@ private List<ulong> counterQueue = new List<ulong>();
     {
         while (isGameRunning && phaseTimeRemaining.Value > 0)
         {
-            float current = phaseTimeRemaining.Value;
             // The server counts down by frame time, and each write is replicated to the clients.
-            phaseTimeRemaining.Value = Mathf.Max(0f, current - Time.deltaTime);
+            phaseTimeRemaining.Value = Mathf.Max(0f, phaseTimeRemaining.Value - Time.deltaTime);
 
             if (phaseTimeRemaining.Value <= 0) break;
             yield return null;
         }
     }
     
-    private IEnumerator WaitForPlayPhaseEndOrCardPlayed(ulong clientId)
+    private IEnumerator WaitForPlayPhaseEnd(ulong clientId)
     {
         while (isGameRunning)
         {
@@ -530,13 +529,12 @@ private List<ulong> counterQueue = new List<ulong>();
                 // The loop ends either on timeout or when EndPlayPhaseEarly sets the timer to 0.
                 // Playing a card does not end it; OnCardPlayed only refills the timer.
                 if (phaseTimeRemaining.Value <= 0f) break;
-                float current = phaseTimeRemaining.Value;
-                phaseTimeRemaining.Value = Mathf.Max(0f, current - Time.deltaTime);
+                phaseTimeRemaining.Value = Mathf.Max(0f, phaseTimeRemaining.Value - Time.deltaTime);
                 if (phaseTimeRemaining.Value <= 0f) break;
             }
             yield return null;
         }
-        Debug.Log($"[TurnManager] WaitForPlayPhaseEndOrCardPlayed 退出: phase={currentPhase.Value}, timer={phaseTimeRemaining.Value}");
+        Debug.Log($"[TurnManager] WaitForPlayPhaseEnd 退出: phase={currentPhase.Value}, timer={phaseTimeRemaining.Value}");
     }
     
     private IEnumerator WaitForDiscardComplete(ulong clientId)
@@ -557,8 +555,7 @@ private List<ulong> counterQueue = new List<ulong>();
                 yield break;
             }
 
-            float current = phaseTimeRemaining.Value;
-            phaseTimeRemaining.Value = Mathf.Max(0f, current - Time.deltaTime);
+            phaseTimeRemaining.Value = Mathf.Max(0f, phaseTimeRemaining.Value - Time.deltaTime);
             yield return null;
         }
         
@@ -615,7 +612,7 @@ private List<ulong> counterQueue = new List<ulong>();
         // reset it.
         if (currentPhase.Value == TurnPhase.Play && activePlayerSeatId.Value == callerSeatId)
         {
-            phaseTimeRemaining.Value = 30f;
+            phaseTimeRemaining.Value = TurnPhaseSettings.PLAY_DURATION;
         }
     }
 
@@ -626,12 +623,12 @@ private List<ulong> counterQueue = new List<ulong>();
     {
         if (currentPhase.Value == TurnPhase.Discard && activePlayerSeatId.Value == callerSeatId)
         {
-            phaseTimeRemaining.Value = 30f;
+            phaseTimeRemaining.Value = TurnPhaseSettings.DISCARD_DURATION;
         }
     }
 
     /// <summary>
-    /// 玩家主动结束出牌阶段 — 设置计时器为0让WaitForPlayPhaseEndOrCardPlayed协程自然退出
+    /// 玩家主动结束出牌阶段 — 设置计时器为0让WaitForPlayPhaseEnd协程自然退出
     /// </summary>
     public void EndPlayPhaseEarly(int callerSeatId)
     {
@@ -688,8 +685,8 @@ private List<ulong> counterQueue = new List<ulong>();
         // moved first.
         for (int j = 1; j < total; j++)
         {
-            int seatOffset = ((triggerSeatId - 1 + j) % total) + 1;
-            ulong clientId = playerClientIds[seatOffset - 1];
+            int seat = ((triggerSeatId - 1 + j) % total) + 1;
+            ulong clientId = playerClientIds[seat - 1];
             var np = GetNetworkPlayerByClientId(clientId);
             var triggerNp = GetNetworkPlayerByClientId(triggerClientId);
             // 跳过断线超时玩家的反制窗口
@@ -712,10 +709,10 @@ private List<ulong> counterQueue = new List<ulong>();
 
         // 发布阶段到网络，让timer显示和结束按钮状态正确
         currentPhase.Value = TurnPhase.OutOfTurnPlay;
-        phaseTimeRemaining.Value = 10f;
+        phaseTimeRemaining.Value = TurnPhaseSettings.COUNTER_DURATION;
 
         // The turn count sent for counter broadcasts is always 1.
-        BroadcastPhaseStartClientRpc(triggerClientId, TurnPhase.OutOfTurnPlay, 10f, 1);
+        BroadcastPhaseStartClientRpc(triggerClientId, TurnPhase.OutOfTurnPlay, TurnPhaseSettings.COUNTER_DURATION, 1);
 
         counterPhaseCoroutine = StartCoroutine(CounterPhaseCoroutine());
     }
@@ -749,7 +746,7 @@ private List<ulong> counterQueue = new List<ulong>();
             NotifyCurrentCounterPlayerClientRpc(counterClientId, pendingFunctionCardPlayerId);
 
             // 等待反制（计时器在本协程中消耗）
-            phaseTimeRemaining.Value = 10f;
+            phaseTimeRemaining.Value = TurnPhaseSettings.COUNTER_DURATION;
             // Each counter player gets a fresh 10-second window, so the whole phase can last up to
             // 10 seconds times the queue length.
             while (phaseTimeRemaining.Value > 0f)
@@ -794,9 +791,9 @@ private List<ulong> counterQueue = new List<ulong>();
         }
         // 恢复出牌阶段
         currentPhase.Value = TurnPhase.Play;
-        phaseTimeRemaining.Value = 30f;
+        phaseTimeRemaining.Value = TurnPhaseSettings.PLAY_DURATION;
         Debug.Log($"[TurnManager] ExecutePendingFunctionCard: 恢复出牌阶段, phase={currentPhase.Value}, timer={phaseTimeRemaining.Value}");
-        BroadcastPhaseStartClientRpc(pendingFunctionCardPlayerId, TurnPhase.Play, 30f, 1);
+        BroadcastPhaseStartClientRpc(pendingFunctionCardPlayerId, TurnPhase.Play, TurnPhaseSettings.PLAY_DURATION, 1);
     }
 
     /// <summary>反制成功</summary>
@@ -816,9 +813,9 @@ private List<ulong> counterQueue = new List<ulong>();
         BroadcastCounterResultClientRpc(counterClientId, true);
         // 恢复出牌阶段
         currentPhase.Value = TurnPhase.Play;
-        phaseTimeRemaining.Value = 30f;
+        phaseTimeRemaining.Value = TurnPhaseSettings.PLAY_DURATION;
         Debug.Log($"[TurnManager] OnCounterPlayed: 恢复出牌阶段, phase={currentPhase.Value}, time={phaseTimeRemaining.Value}");
-        BroadcastPhaseStartClientRpc(pendingFunctionCardPlayerId, TurnPhase.Play, 30f, 1);
+        BroadcastPhaseStartClientRpc(pendingFunctionCardPlayerId, TurnPhase.Play, TurnPhaseSettings.PLAY_DURATION, 1);
     }
 
     /// <summary>检查玩家是否有无懈可击手牌（供NetworkPlayer调用）</summary>
@@ -923,7 +920,7 @@ private List<ulong> counterQueue = new List<ulong>();
             PlayerTurnPanelController.Instance?.ShowTip("等待反制...");
         }
         // 更新本地面板
-        UpdateLocalPlayerPanel(TurnPhase.OutOfTurnPlay, 10f, 1);
+        UpdateLocalPlayerPanel(TurnPhase.OutOfTurnPlay, TurnPhaseSettings.COUNTER_DURATION, 1);
         // 反制者结束按钮覆盖为可点击
         if (localClientId == counterClientId && PlayerTurnPanelController.Instance != null && PlayerTurnPanelController.Instance.endTurnButton != null)
         {
