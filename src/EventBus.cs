@@ -22,7 +22,7 @@ public static class EventBus
         {
             listeners[eventType] = null;
         }
-        listeners[eventType] = (Action<T>)Delegate.Combine(listeners[eventType], handler);
+        listeners[eventType] = Delegate.Combine(listeners[eventType], handler);
     }
 
     /// <summary>
