@@ -1483,7 +1483,7 @@ public class NetworkPlayer : NetworkBehaviour
         if (cardIds.Length < 2) return;
 
         // 检查游戏阶段：只在自己的出牌阶段
-        if (TurnManager.Instance != null && (TurnManager.Instance.currentPhase.Value != TurnPhase.Play || TurnManager.Instance.activePlayerSeatId.Value != networkSeatId.Value)) return;
+        if (!IsInOwnPlayPhase()) return;
 
         // 手中须持有要弃的2张牌，否则不弃牌、不回费、不摸牌
         if (CountHeldCards(cardIds) < 2) return;
@@ -1523,7 +1523,7 @@ public class NetworkPlayer : NetworkBehaviour
     {
         if (!IsServer) return;
         // 检查游戏阶段：只在自己的出牌阶段
-        if (TurnManager.Instance != null && (TurnManager.Instance.currentPhase.Value != TurnPhase.Play || TurnManager.Instance.activePlayerSeatId.Value != networkSeatId.Value)) return;
+        if (!IsInOwnPlayPhase()) return;
         if (skillCooldowns[1] > 0) return; // 天罡（skill2）冷却中
 
         // 只计手中实际持有的牌
@@ -1652,6 +1652,12 @@ public class NetworkPlayer : NetworkBehaviour
         skillCooldowns[idx] = cd;
         // 发 ClientRpc 同步冷却到客户端
         SyncSkillCooldownsClientRpc(skillCooldowns[0], skillCooldowns[1], skillCooldowns[2]);
+    }
+
+    /// <summary>是否处于自己的出牌阶段（没有 TurnManager 时不限制）</summary>
+    private bool IsInOwnPlayPhase()
+    {
+        return TurnManager.Instance == null || (TurnManager.Instance.currentPhase.Value == TurnPhase.Play && TurnManager.Instance.activePlayerSeatId.Value == networkSeatId.Value);
     }
 
     /// <summary>cardIds 中手牌实际持有的张数（同 id 多张各计一次）</summary>
